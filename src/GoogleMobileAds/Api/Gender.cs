@@ -1,0 +1,10 @@
+namespace GoogleMobileAds.Api {
+  /// <summary>
+  /// Unknown is 0, so an unset Gender defaults to Unknown.
+  /// </summary>
+  public enum Gender {
+    Unknown = 0,
+    Male = 1,
+    Female = 2
+  } ;
+}

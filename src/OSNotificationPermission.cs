@@ -1,0 +1,11 @@
+using MiniJSON;
+using UnityEngine;
+
+#if UNITY_IOS
+#endif
+
+public enum OSNotificationPermission {
+  NotDetermined = 0,
+  Denied = 1,
+  Authorized = 2
+}

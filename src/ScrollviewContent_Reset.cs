@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class ScrollviewContent_Reset : MonoBehaviour {
+
+    private RectTransform rect;
+
+    private void Awake()
+    {
+        rect = GetComponent<RectTransform>();
+    }
+    private void OnEnable()
+    {
+        Vector3 aa = rect.localPosition;
+        aa.x = 0;
+        rect.localPosition = aa;
+    }
+}
