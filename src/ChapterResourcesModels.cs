@@ -7,6 +7,8 @@ using UnityEngine;
 /// </summary>
 public abstract class Dialog : MonoBehaviour, IRequireResource
 {
+    public enum Type { PlayerDialog = 0 }
+
     public bool IsActive;
     public Utils.DIALOG_TYPE RespondingDialogType;
     public abstract void HideDialog();

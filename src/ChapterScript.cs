@@ -6,7 +6,7 @@ public class ActionList
 {
     // Dialog
     [SerializeField] public int des_id;
-    [SerializeField] public Action action;   
+    [SerializeField] public StoryAction action;   
     [SerializeField] public int next_des_id = 1;
 
     /// <summary>
@@ -14,7 +14,7 @@ public class ActionList
     /// </summary>
     public ActionList()
     {
-        action = new Action();
+        action = new StoryAction();
     }
 }
 

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using DG.Tweening.Plugins.Options;
 
 /// <summary>
 /// Shows one dialog action at a time: a character slides in, a message box fills in beside it, and
@@ -153,12 +152,12 @@ public class ChatDialogSystem : Dialog
                     int bookID = DialogController.Instance.BookID;
                     int chapterID = DialogController.Instance.ChapterID;
 
-                    characterDressUpHandler.LoadPlayerChosenCharacterPart(Type: CharacterDressUp.CustomCharacterPartType.emotion, bookID: bookID, chapterID: chapterID);
-                    characterDressUpHandler.LoadPlayerChosenDress(Part: CharacterDressUp.DressUpPartType.SelectedOutfit, bookID: bookID, chapterID: chapterID); // selected normal outfit or event override outfit
-                    characterDressUpHandler.LoadPlayerChosenDress(Part: CharacterDressUp.DressUpPartType.Hair, bookID: bookID, chapterID: chapterID);
-                    characterDressUpHandler.LoadPlayerChosenDress(Part: CharacterDressUp.DressUpPartType.HairBack, bookID: bookID, chapterID: chapterID);
-                    characterDressUpHandler.LoadPlayerChosenDress(Part: CharacterDressUp.DressUpPartType.HeadDress, bookID: bookID, chapterID: chapterID);
-                    characterDressUpHandler.LoadPlayerChosenDress(Part: CharacterDressUp.DressUpPartType.Necklace, bookID: bookID, chapterID: chapterID);
+                    characterDressUpHandler.LoadPlayerChosenCharacterPart(part: CharacterDressUp.CustomCharacterPartType.emotion, bookID: bookID, chapterID: chapterID);
+                    characterDressUpHandler.LoadPlayerChosenDress(part: CharacterDressUp.DressUpPartType.SelectedOutfit, bookID: bookID, chapterID: chapterID); // selected normal outfit or event override outfit
+                    characterDressUpHandler.LoadPlayerChosenDress(part: CharacterDressUp.DressUpPartType.Hair, bookID: bookID, chapterID: chapterID);
+                    characterDressUpHandler.LoadPlayerChosenDress(part: CharacterDressUp.DressUpPartType.HairBack, bookID: bookID, chapterID: chapterID);
+                    characterDressUpHandler.LoadPlayerChosenDress(part: CharacterDressUp.DressUpPartType.HeadDress, bookID: bookID, chapterID: chapterID);
+                    characterDressUpHandler.LoadPlayerChosenDress(part: CharacterDressUp.DressUpPartType.Necklace, bookID: bookID, chapterID: chapterID);
                 }
 
                 // animate

@@ -309,8 +309,7 @@ public class CurrencyBarHandler : MonoBehaviour
     {
         if (disabledInteraction) return;
         if (IsOpenedPopup) return;
-        if ((CompleteDialogHandler.getInstance() != null && CompleteDialogHandler.getInstance().isShowDialog) ||
-            (RewardDialogHandler.getInstance() != null && RewardDialogHandler.getInstance().isShowDialog))
+        if (RewardDialogHandler.getInstance() != null && RewardDialogHandler.getInstance().isShowDialog)
             return;
         FirebaseAnalytics.LogEvent("iap_btn");
         IAPDialogHandler iapDialogHandle = IAPDialogHandler.getInstance();

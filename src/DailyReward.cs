@@ -1,7 +1,6 @@
 using DG.Tweening;
 using System;
 using UnityEngine;
-using UnityEngine.Analytics;
 using UnityEngine.UI;
 using Firebase.Analytics;
 

@@ -65,4 +65,15 @@ public static class EventCenterExtension {
     public static void RemoveObserver(this object obj, string eventName, Action<object, object> handle, object observableObject = null) {
         EventCenter.instance.RemoveObserver(eventName, handle, observableObject);
     }
+
+    /// <summary>
+    /// Same as AddObserver above, for callers that pass the handler before the event name.
+    /// </summary>
+    public static void AddObserver(this object obj, Action<object, object> handle, string eventName, object observableObject = null) {
+        EventCenter.instance.AddObserver(eventName, handle, observableObject);
+    }
+
+    public static void RemoveObserver(this object obj, Action<object, object> handle, string eventName, object observableObject = null) {
+        EventCenter.instance.RemoveObserver(eventName, handle, observableObject);
+    }
 }

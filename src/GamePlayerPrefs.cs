@@ -17,22 +17,6 @@ public class GamePlayerPrefs
         }
     }
 
-    /// <summary>
-    /// These overloads read the book and chapter from the current script master data, so they need
-    /// ScriptFileController to be loaded.
-    /// </summary>
-    public static void savePlayerData(string key, string value)
-    {
-        if (key.Equals(GameData.ACTION_LOAD_ROW_BY_KEY) || key.Equals(GameData.GAME_DATA_CHAPTER_CURRECT_ROW_KEY))
-        {
-            PlayerPrefs.SetString("book_" + ScriptFileController.getInstance().masterData.book_id + "_chapter_" + ScriptFileController.getInstance().masterData.chapter_id + "_" + key, value);
-        }
-        else
-        {
-            PlayerPrefs.SetString("book_" + ScriptFileController.getInstance().masterData.book_id + "_" + key, value);
-        }
-    }
-
     public static void saveCustomPlayerData(string key, string value)
     {
         PlayerPrefs.SetString(key, value);
@@ -50,22 +34,6 @@ public class GamePlayerPrefs
         else
         {
             returnStr = PlayerPrefs.GetString("book_" + bookID + "_" + key, string.Empty);
-        }
-
-        return returnStr;
-    }
-
-    public static string loadPlayerData(string key)
-    {
-        string returnStr = string.Empty;
-
-        if (key.Equals(GameData.ACTION_LOAD_ROW_BY_KEY) || key.Equals(GameData.GAME_DATA_CHAPTER_CURRECT_ROW_KEY))
-        {
-            returnStr = PlayerPrefs.GetString("book_" + ScriptFileController.getInstance().masterData.book_id + "_chapter_" + ScriptFileController.getInstance().masterData.chapter_id + "_" + key, string.Empty);
-        }
-        else
-        {
-            returnStr = PlayerPrefs.GetString("book_" + ScriptFileController.getInstance().masterData.book_id + "_" + key, string.Empty);
         }
 
         return returnStr;

@@ -63,7 +63,7 @@ public class GoogleMobileRewardVideo : MonoBehaviour
 	/// Skips loading while a video is already loaded, so the reloads from show and close never
 	/// replace a ready video.
 	/// </summary>
-	private void RequestRewardChapterStartVideo()
+	public void RequestRewardChapterStartVideo()
 	{
 		if (this.rewardChapterStartVideo.IsLoaded())
 		{
@@ -156,7 +156,7 @@ public class GoogleMobileRewardVideo : MonoBehaviour
 	/// Each call builds a fresh interstitial, destroying the previous one and attaching the
 	/// handlers anew.
 	/// </summary>
-	private void RequestInterstitial()
+	public void RequestInterstitial()
 	{
 		string adUnitId = "ca-app-pub-XXXXXXXXXXXXXXXX/INTERSTITIAL_AD_UNIT_ID";
 		if (this.rewardInterstitial != null)

@@ -3,7 +3,7 @@ using UnityEngine;
 
 
 [System.Serializable]
-public class Action
+public class StoryAction
 {
     [SerializeField] public List<DialogActionType> dialog;
     [SerializeField] public List<CardActionType> card;
@@ -20,7 +20,7 @@ public class Action
     /// Every list starts non-null and dialog starts with one entry, so callers can read dialog[0]
     /// on new actions.
     /// </summary>
-    public Action()
+    public StoryAction()
     {
         dialog = new List<DialogActionType>();
         dialog.Add(new DialogActionType());

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using DG.Tweening;
-using DG.Tweening.Core;
 using Firebase.Analytics;
 
 /// <summary>
@@ -141,7 +140,7 @@ public class VNManager : MonoBehaviour
 			}
 
 			// Stop BG music
-			BGMusicHandler.Instance.changeBGMusic(null);
+			BGMusicHandler.Instance.changeBGMusic((AudioClip)null);
 			// The scene load starts only once the 0.35 second fade has finished, so the switch
 			// happens behind a covered screen.
 			dialogController.Effect.FadeIn(0.35f, () =>{
@@ -340,7 +339,7 @@ public class VNManager : MonoBehaviour
                         else
                         {
                             // Stop BG music
-                            BGMusicHandler.Instance.changeBGMusic(null);
+                            BGMusicHandler.Instance.changeBGMusic((AudioClip)null);
                             dialogController.Effect.FadeIn(0.35f, () =>{
                                 StartCoroutine(LoadingSceneHandler.StartLoadingScene("MainScene"));
                             });
