@@ -360,6 +360,8 @@ public class BookSystemDialog : SystemDialog
         {
             return;
         }
+        // The reset popup works on GameData's book.
+        GameData.bookMasterData = bookData;
         this.RaiseEvent(EventNames.RequestPopup, typeof(ResetProgressDialog));
     }
 

@@ -40,4 +40,46 @@ public class ResetProgressDialog : PopupDialog
         });
         base.ClosePopup();
     }
+
+    public void ResetChapter()
+    {
+        BookShelfData.Book book = GameData.bookMasterData;
+        sendReset("chapter_reset", "book_" + book.book_id + "_chapter_" + book.chapter_id, () =>
+        {
+            GameData.getInstance().resetChapterData(book.book_id, book.chapter_id);
+        });
+    }
+
+    public void ResetBook()
+    {
+        BookShelfData.Book book = GameData.bookMasterData;
+        sendReset("book_reset", "reset_book_" + book.book_id, () =>
+        {
+            GameData.getInstance().resetBookData();
+            book.chapter_id = 1;
+        });
+    }
+
+    /// <summary>
+    /// The server charges the reset; only then are the keys spent, the progress reset and the
+    /// book's current chapter played. Any other answer just leaves the popup closed.
+    /// </summary>
+    private void sendReset(string actionType, string actionContent, System.Action resetProgress)
+    {
+        ClosePopup();
+        BookShelfData.Book book = GameData.bookMasterData;
+        StartCoroutine(LoadingSceneHandler.showConnectingToServer(true));
+        API_UpdateUserAction.Call(book.book_id, book.chapter_id, actionType, actionContent, GameData.chapterPrice, (result) =>
+        {
+            StartCoroutine(LoadingSceneHandler.showConnectingToServer(false));
+            var output = JsonUtility.FromJson<API_UpdateUserAction.Response>(result);
+            if (output != null && output.result_code.Equals("200"))
+            {
+                GameData.getInstance().removeUserKeyData(GameData.chapterPrice);
+                GameData.getInstance().addNewActionToAccountData(actionType, string.Empty, GameData.chapterPrice);
+                resetProgress();
+                this.RaiseEvent(EventNames.BookShelfPlayRequested, book);
+            }
+        });
+    }
 }

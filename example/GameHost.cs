@@ -1,0 +1,142 @@
+// The example host: what Unity and the device would do around the game. It starts the game
+// server stand-in, registers the scenes and the prefab source with the engine stand-in, loads
+// SplashScene and carries out the user's commands (tap, type, wait, screen, pause, resume, quit).
+using System;
+using System.IO;
+using System.Text;
+using GameServer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Example
+{
+    public class GameHost : IDisposable
+    {
+        public readonly GameServerHost Server;
+        private readonly string playerPrefsFile;
+
+        /// <summary>Starts the server over dataFolder; PlayerPrefs live in playerPrefsFile.</summary>
+        public GameHost(string dataFolder, string playerPrefsFile)
+        {
+            this.playerPrefsFile = playerPrefsFile;
+            Server = new GameServerHost(dataFolder);
+            Server.Start();
+        }
+
+        /// <summary>Starts the game as a fresh process would: a new world, then SplashScene.</summary>
+        public void Launch()
+        {
+            EngineHost.Reset();
+            GameData.GAME_SERVER_URL = Server.GameServerUrl;
+            GameData.ASSETBUNDLE_SERVER_URL = Server.AssetBundleServerUrl;
+            EngineHost.SetPlayerPrefsFile(playerPrefsFile);
+            Scenes.Register();
+            EngineHost.SetPrefabSource(Prefabs.Create);
+            SceneManager.LoadScene("SplashScene");
+            EngineHost.Step();
+        }
+
+        /// <summary>Runs one command line and returns what it prints.</summary>
+        public string Run(string line)
+        {
+            line = line.Trim();
+            int space = line.IndexOf(' ');
+            string command = space < 0 ? line : line.Substring(0, space);
+            string argument = space < 0 ? string.Empty : line.Substring(space + 1).Trim();
+            switch (command)
+            {
+                case "tap":
+                    return Tap(argument) ? string.Empty : "cannot tap " + argument;
+                case "type":
+                    int split = argument.IndexOf(' ');
+                    string path = split < 0 ? argument : argument.Substring(0, split);
+                    return Type(path, split < 0 ? string.Empty : argument.Substring(split + 1)) ? string.Empty : "cannot type into " + path;
+                case "wait":
+                    float seconds;
+                    if (!float.TryParse(argument, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds)) return "wait needs seconds";
+                    Wait(seconds);
+                    return string.Empty;
+                case "screen":
+                    return Display.Screen();
+                case "pause":
+                    EngineHost.SendApplicationPause(true);
+                    return string.Empty;
+                case "resume":
+                    EngineHost.SendApplicationPause(false);
+                    EngineHost.Step();
+                    return string.Empty;
+                case "quit":
+                    Quit();
+                    return string.Empty;
+                case "":
+                    return string.Empty;
+                default:
+                    return "commands: tap <path>, type <path> <text>, wait <seconds>, screen, pause, resume, quit";
+            }
+        }
+
+        public void Wait(float seconds) => EngineHost.RunFor(seconds);
+
+        /// <summary>
+        /// Presses the button or toggle at path, or clicks the hotspot collider there. Like a real
+        /// touch, it reaches only an active, interactable control whose canvas groups let rays
+        /// through. One frame runs after it.
+        /// </summary>
+        public bool Tap(string path)
+        {
+            GameObject target = GameObject.Find(path);
+            if (target == null || !Display.Reachable(target.transform))
+            {
+                return false;
+            }
+            Button button = target.GetComponent<Button>();
+            Toggle toggle = target.GetComponent<Toggle>();
+            Collider2D hotspot = target.GetComponent<Collider2D>();
+            if (button != null && button.isActiveAndEnabled && button.IsInteractable())
+            {
+                button.onClick.Invoke();
+            }
+            else if (toggle != null && toggle.isActiveAndEnabled && toggle.IsInteractable())
+            {
+                toggle.isOn = !toggle.isOn;
+            }
+            else if (hotspot != null && hotspot.isActiveAndEnabled && Camera.main != null)
+            {
+                Vector3 offset = target.transform.position - Camera.main.transform.position;
+                EngineHost.Click(new Vector2(offset.x * 100 + 512, offset.y * 100 + 512));
+            }
+            else
+            {
+                return false;
+            }
+            EngineHost.Step();
+            return true;
+        }
+
+        public bool Type(string path, string text)
+        {
+            GameObject target = GameObject.Find(path);
+            InputField field = target == null ? null : target.GetComponent<InputField>();
+            if (field == null || !field.isActiveAndEnabled || !field.IsInteractable() || !Display.Reachable(target.transform))
+            {
+                return false;
+            }
+            field.text = text;
+            EngineHost.Step();
+            return true;
+        }
+
+        /// <summary>Leaves the game: the app is told it quits and the requests it sent are answered.</summary>
+        public void Quit()
+        {
+            EngineHost.SendApplicationQuit();
+            EngineHost.Step();
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+        }
+    }
+}
