@@ -137,13 +137,18 @@ namespace Tests
             WaitFor(() => Scene == "MainScene" && Find("Canvas/BookShelf/Content") != null && Find("Canvas/BookShelf/Content").transform.childCount > 0, "the book shelf");
         }
 
-        /// <summary>A player who has played before (language, EULA and login asked), launching to the shelf.</summary>
+        /// <summary>
+        /// A player who has played before (language, EULA and login asked, first-login hearts
+        /// collected), launching to the shelf.
+        /// </summary>
         public void ReturningPlayerToShelf()
         {
             PlayerPrefs.SetString(GameData.GAME_DATA_USER_ID_KEY, "returning-player");
             PlayerPrefs.SetString(GameData.GAME_DATA_LANGUAGE_KEY, "en");
             PlayerPrefs.SetString(GameData.GAME_DATA_ACCEPT_EULA_KEY, "true");
             PlayerPrefs.SetString(GameData.GAME_DATA_FIRSY_TIME_FACEBOOK_LOGIN_KEY, "true");
+            RelaunchToShelf();
+            Account.IsFirstLogin = false;
             RelaunchToShelf();
         }
 
