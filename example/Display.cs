@@ -96,7 +96,7 @@ namespace Example
             Button button = t.GetComponent<Button>();
             if (button != null)
             {
-                parts.Add(button.IsInteractable() && Reachable(t) ? "[button]" : "[button, not now]");
+                parts.Add(GameHost.CanTap(t.gameObject) ? "[button]" : "[button, not now]");
             }
             Toggle toggle = t.GetComponent<Toggle>();
             if (toggle != null)

@@ -86,32 +86,42 @@ namespace Example
         public bool Tap(string path)
         {
             GameObject target = GameObject.Find(path);
-            if (target == null || !Display.Reachable(target.transform))
+            if (!CanTap(target))
             {
                 return false;
             }
             Button button = target.GetComponent<Button>();
             Toggle toggle = target.GetComponent<Toggle>();
-            Collider2D hotspot = target.GetComponent<Collider2D>();
-            if (button != null && button.isActiveAndEnabled && button.IsInteractable())
+            if (button != null)
             {
                 button.onClick.Invoke();
             }
-            else if (toggle != null && toggle.isActiveAndEnabled && toggle.IsInteractable())
+            else if (toggle != null)
             {
                 toggle.isOn = !toggle.isOn;
             }
-            else if (hotspot != null && hotspot.isActiveAndEnabled && Camera.main != null)
+            else
             {
                 Vector3 offset = target.transform.position - Camera.main.transform.position;
                 EngineHost.Click(new Vector2(offset.x * 100 + 512, offset.y * 100 + 512));
             }
-            else
+            EngineHost.Step();
+            return true;
+        }
+
+        /// <summary>True when a tap at path would reach an enabled button, toggle or hotspot.</summary>
+        public static bool CanTap(string path) => CanTap(GameObject.Find(path));
+
+        public static bool CanTap(GameObject target)
+        {
+            if (target == null || !Display.Reachable(target.transform))
             {
                 return false;
             }
-            EngineHost.Step();
-            return true;
+            Selectable control = (Selectable)target.GetComponent<Button>() ?? target.GetComponent<Toggle>();
+            Collider2D hotspot = target.GetComponent<Collider2D>();
+            return control != null ? control.isActiveAndEnabled && control.IsInteractable()
+                : hotspot != null && hotspot.isActiveAndEnabled && Camera.main != null;
         }
 
         public bool Type(string path, string text)

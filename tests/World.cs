@@ -79,11 +79,7 @@ namespace Tests
             Assert.True(Host.Tap(path), "cannot tap " + path + "\n" + Screen);
         }
 
-        public bool CanTap(string path)
-        {
-            GameObject target = GameObject.Find(path);
-            return target != null && Display.Reachable(target.transform);
-        }
+        public bool CanTap(string path) => GameHost.CanTap(path);
 
         public void Type(string path, string text)
         {
