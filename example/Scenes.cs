@@ -99,29 +99,29 @@ namespace Example
             Ui.Button(confirmAds.transform, "WatchButton", confirm.WatchAds, "Watch");
             Ui.Button(confirmAds.transform, "CloseButton", confirm.ClosePopup, "Close");
 
-            GameObject rewardObject = Ui.Node("DailyRewardDialog", canvas.transform);
-            Ui.Group(rewardObject, 0);
-            DailyRewardDialog reward = rewardObject.AddComponent<DailyRewardDialog>();
-            Ui.Localized(rewardObject.transform, "title", "main_dailyReward_title");
-            reward.amountLabel = Ui.Label(rewardObject.transform, "amountLabel");
-            reward.RewardIconPrefab = Resources.Load<GameObject>("Prefabs/UI/RewardIcon");
-            reward.tweenTarget = keyText;
-            Ui.Button(rewardObject.transform, "CollectButton", reward.collectRewardBtn);
-            Ui.Localized(rewardObject.transform.Find("CollectButton"), "Text", "common_collectBtn");
-
-            GameObject recoverObject = Ui.Node("HeartRecoverDialog", canvas.transform);
-            Ui.Group(recoverObject, 0);
-            HeartRecoverDialog recover = recoverObject.AddComponent<HeartRecoverDialog>();
-            Ui.Localized(recoverObject.transform, "title", "main_heartRecover_title");
-            recover.amountLabel = Ui.Label(recoverObject.transform, "amountLabel");
-            recover.RewardIconPrefab = Resources.Load<GameObject>("Prefabs/UI/RewardIcon");
-            recover.tweenTarget = keyText;
-            Ui.Button(recoverObject.transform, "CollectButton", recover.collectRewardBtn);
-            Ui.Localized(recoverObject.transform.Find("CollectButton"), "Text", "common_collectBtn");
+            DailyRewardDialog reward = RewardPopup<DailyRewardDialog>(canvas.transform, "main_dailyReward_title", keyText);
+            Ui.Button(reward.transform, "CollectButton", reward.collectRewardBtn);
+            HeartRecoverDialog recover = RewardPopup<HeartRecoverDialog>(canvas.transform, "main_heartRecover_title", keyText);
+            Ui.Button(recover.transform, "CollectButton", recover.collectRewardBtn);
+            Ui.Localized(reward.transform.Find("CollectButton"), "Text", "common_collectBtn");
+            Ui.Localized(recover.transform.Find("CollectButton"), "Text", "common_collectBtn");
 
             new GameObject("BannerAds").AddComponent<BannerAds>();
             CommonUi.DialogCanvas();
             CommonUi.LoadingOverlay();
+        }
+
+        /// <summary>A popup that grants hearts: amount, icons flying to the bar's key count, and a Collect button.</summary>
+        static T RewardPopup<T>(Transform parent, string titleKey, Transform keyText) where T : PopupDialog
+        {
+            GameObject go = Ui.Node(typeof(T).Name, parent);
+            Ui.Group(go, 0);
+            T popup = go.AddComponent<T>();
+            Ui.Localized(go.transform, "title", titleKey);
+            Ui.Set(popup, "amountLabel", Ui.Label(go.transform, "amountLabel"));
+            Ui.Set(popup, "RewardIconPrefab", Resources.Load<GameObject>("Prefabs/UI/RewardIcon"));
+            Ui.Set(popup, "tweenTarget", keyText);
+            return popup;
         }
 
         /// <summary>Leo, the shelf's mascot: a character with eight poses and a speech bubble.</summary>
