@@ -1,5 +1,5 @@
 // Stand-in for the Google Mobile Ads SDK (not its code): a banner. LoadAd raises OnAdLoaded on
-// the next frame; Show and Hide change nothing (nothing is drawn); after Destroy no event is
+// the next frame; Show and Hide are only logged (nothing is drawn); after Destroy no event is
 // raised. The banner is never tapped, so the other events stay silent.
 #pragma warning disable CS0067 // events the stand-in never raises (failed load, leaving the app)
 
@@ -28,9 +28,9 @@ namespace GoogleMobileAds.Api
             StandInAdRunner.Steps(() => !destroyed, () => OnAdLoaded?.Invoke(this, System.EventArgs.Empty));
         }
 
-        public void Show() { }
+        public void Show() => UnityEngine.Debug.Log("[GoogleMobileAds] banner Show " + adUnitId);
 
-        public void Hide() { }
+        public void Hide() => UnityEngine.Debug.Log("[GoogleMobileAds] banner Hide " + adUnitId);
 
         public void Destroy() => destroyed = true;
     }
