@@ -126,11 +126,14 @@ namespace Example
             {
                 output.Append(path).Append("  ").Append(string.Join(" ", parts)).Append('\n');
             }
+            Dictionary<string, int> seen = new Dictionary<string, int>();
             foreach (Transform child in t)
             {
                 if (child.gameObject.activeSelf)
                 {
-                    describe(child, path + "/" + child.name, output);
+                    // The second of same-named siblings is written "name#2", as taps address it.
+                    seen[child.name] = seen.TryGetValue(child.name, out int count) ? count + 1 : 1;
+                    describe(child, path + "/" + child.name + (seen[child.name] > 1 ? "#" + seen[child.name] : ""), output);
                 }
             }
         }

@@ -2,8 +2,8 @@
 // server stand-in, registers the scenes and the prefab source with the engine stand-in, loads
 // SplashScene and carries out the user's commands (tap, type, wait, screen, pause, resume, quit).
 using System;
-using System.IO;
-using System.Text;
+using System.Collections.Generic;
+using System.Linq;
 using GameServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -85,7 +85,7 @@ namespace Example
         /// </summary>
         public bool Tap(string path)
         {
-            GameObject target = GameObject.Find(path);
+            GameObject target = Find(path);
             if (!CanTap(target))
             {
                 return false;
@@ -110,7 +110,34 @@ namespace Example
         }
 
         /// <summary>True when a tap at path would reach an enabled button, toggle or hotspot.</summary>
-        public static bool CanTap(string path) => CanTap(GameObject.Find(path));
+        public static bool CanTap(string path) => CanTap(Find(path));
+
+        /// <summary>
+        /// The object at path. A name may end in "#N" for the N-th of same-named siblings, as the
+        /// display writes them (a path with such a suffix is followed from the scene roots).
+        /// </summary>
+        public static GameObject Find(string path)
+        {
+            if (!path.Contains("#"))
+            {
+                return GameObject.Find(path);
+            }
+            IEnumerable<Transform> level = EngineHost.Roots().Select(root => root.transform);
+            Transform found = null;
+            foreach (string segment in path.Split('/'))
+            {
+                int mark = segment.LastIndexOf('#');
+                string name = mark < 0 ? segment : segment.Substring(0, mark);
+                int index = mark < 0 ? 1 : int.Parse(segment.Substring(mark + 1));
+                found = level.Where(t => t.gameObject.activeSelf && t.name == name).Skip(index - 1).FirstOrDefault();
+                if (found == null)
+                {
+                    return null;
+                }
+                level = found.Cast<Transform>();
+            }
+            return found.gameObject;
+        }
 
         public static bool CanTap(GameObject target)
         {
@@ -126,7 +153,7 @@ namespace Example
 
         public bool Type(string path, string text)
         {
-            GameObject target = GameObject.Find(path);
+            GameObject target = Find(path);
             InputField field = target == null ? null : target.GetComponent<InputField>();
             if (field == null || !field.isActiveAndEnabled || !field.IsInteractable() || !Display.Reachable(target.transform))
             {

@@ -22,7 +22,7 @@ namespace Example
                 case "Prefabs/BookShelf/BookShelfBook":
                     return ShelfBook();
                 case "Prefabs/Dialog/GenericMessageBox":
-                    return GenericMessageBox();
+                    return MessageBox<GenericMessageBox>("GenericMessageBox");
                 case "Prefabs/UI/RewardIcon":
                     return Ui.Image(null, "RewardIcon", null).gameObject;
             }
@@ -68,14 +68,17 @@ namespace Example
             return go;
         }
 
-        /// <summary>The speech bubble: a title, a typed-out content text and a backdrop that grows with it.</summary>
-        static GameObject GenericMessageBox()
+        /// <summary>
+        /// A bubble (GenericMessageBox or IMMessageBox): a title, a typed-out content text and a
+        /// backdrop that grows with it.
+        /// </summary>
+        public static GameObject MessageBox<T>(string name) where T : MessageBox
         {
-            GameObject go = Ui.Node("GenericMessageBox");
+            GameObject go = Ui.Node(name);
             Ui.Group(go, 1);
-            GenericMessageBox box = go.AddComponent<GenericMessageBox>();
+            T box = go.AddComponent<T>();
             GameObject background = Ui.Node("background", go.transform);
-            Ui.Set(background.AddComponent<GenericMessageBoxBackground>(), "boxBody", Ui.Image(background.transform, "body", null).rectTransform);
+            Ui.Set(background.AddComponent<GenericMessageBoxBackground>(), "boxBody", Ui.Image(background.transform, "body").rectTransform);
             Ui.Set(box, "titleText", TextWriter(go.transform, "titleText", InstantText));
             Ui.Set(box, "contentText", TextWriter(go.transform, "contentText", TypedText));
             Ui.Set(box, "background", background.GetComponent<GenericMessageBoxBackground>());
@@ -85,7 +88,9 @@ namespace Example
         /// <summary>A label that shows text through the text processors (typing, delays, deleted words).</summary>
         public static MessageBoxText TextWriter(Transform parent, string name, TextProcessor defaultProcessor)
         {
-            MessageBoxText text = Ui.Label(parent, name).gameObject.AddComponent<MessageBoxText>();
+            TMPro.TMP_Text label = Ui.Label(parent, name);
+            MessageBoxText text = label.gameObject.AddComponent<MessageBoxText>();
+            Ui.Set(text, "messageText", label);
             Ui.Set(text, "defaultProcessor", defaultProcessor);
             Ui.Set(text, "textProcessors", TextEffects);
             return text;

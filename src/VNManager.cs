@@ -68,6 +68,7 @@ public class VNManager : MonoBehaviour
         EventCenterExtension.AddObserver(this, EventNames.GamePaused, onGamePaused);
         EventCenterExtension.AddObserver(this, EventNames.GameUnpaused, onGameUnpaused);
         EventCenterExtension.AddObserver(this, EventNames.BackButtonPressed, onBackButtonPressed);
+        EventCenterExtension.AddObserver(this, EventNames.UserNotRatedApp, backToBookShelf);
     }
 
     void OnDisable()
@@ -75,6 +76,7 @@ public class VNManager : MonoBehaviour
         EventCenterExtension.RemoveObserver(this, EventNames.GamePaused, onGamePaused);
         EventCenterExtension.RemoveObserver(this, EventNames.GameUnpaused, onGameUnpaused);
         EventCenterExtension.RemoveObserver(this, EventNames.BackButtonPressed, onBackButtonPressed);
+        EventCenterExtension.RemoveObserver(this, EventNames.UserNotRatedApp, backToBookShelf);
         // Progress is saved only after a chapter has started, because CurrectAction is read from
         // the dialog controller.
         if (chapterLoaded && GameData.instance != null)
@@ -330,19 +332,15 @@ public class VNManager : MonoBehaviour
                         GameData.bookMasterData.chapter_id ++;
 
                         int userRatedCount = PlayerPrefs.GetInt(GameData.GAME_DATA_RATED_APP_KEY, 0);
-                        // A count of 0 means the user has not rated; that event runs and this
-                        // method does not return to MainScene.
+                        // A count of 0 means the user has not rated; that event runs and its
+                        // observer returns to MainScene.
                         if(userRatedCount == 0)
                         {
                             EventCenterExtension.RaiseEvent(this, EventNames.UserNotRatedApp);
                         }
                         else
                         {
-                            // Stop BG music
-                            BGMusicHandler.Instance.changeBGMusic((AudioClip)null);
-                            dialogController.Effect.FadeIn(0.35f, () =>{
-                                StartCoroutine(LoadingSceneHandler.StartLoadingScene("MainScene"));
-                            });
+                            backToBookShelf(this, null);
                         }
                         
                         break;
@@ -360,6 +358,19 @@ public class VNManager : MonoBehaviour
                     this.CompleteChapter(rewardAmount, extra);
                 });
             });
+    }
+
+    /// <summary>
+    /// Back to the shelf after a completed chapter. The rating prompt is not in these scripts, so
+    /// a player who has not rated the app goes back the same way.
+    /// </summary>
+    private void backToBookShelf(object sender, object e)
+    {
+        // Stop BG music
+        BGMusicHandler.Instance.changeBGMusic((AudioClip)null);
+        dialogController.Effect.FadeIn(0.35f, () =>{
+            StartCoroutine(LoadingSceneHandler.StartLoadingScene("MainScene"));
+        });
     }
 
     private IEnumerator StartGame(int desID = 0)

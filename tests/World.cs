@@ -106,11 +106,11 @@ namespace Tests
             Tap(path);
         }
 
-        public GameObject Find(string path) => GameObject.Find(path);
+        public GameObject Find(string path) => GameHost.Find(path);
 
         public string Text(string path)
         {
-            GameObject target = GameObject.Find(path);
+            GameObject target = GameHost.Find(path);
             Assert.True(target != null, path + " is not on screen\n" + Screen);
             TMPro.TMP_Text tmp = target.GetComponent<TMPro.TMP_Text>();
             return tmp != null ? tmp.text : target.GetComponent<UnityEngine.UI.Text>().text;

@@ -423,12 +423,10 @@ namespace GameServer
                 case "book_complete_extra_reward":
                     acc.GemCount += Math.Max(price, 0);
                     acc.Actions.Add(row);
-                    if (type == "book_complete")
-                    {
-                        BookStatusRow status = acc.GetOrAddStatus(book, chapter);
-                        status.is_completed_chapter = 1;
-                        status.complete_count++;
-                    }
+                    // Either reward completes the chapter: the player takes one of them.
+                    BookStatusRow completed = acc.GetOrAddStatus(book, chapter);
+                    completed.is_completed_chapter = 1;
+                    completed.complete_count++;
                     return Result("ok", "200");
 
                 default:
