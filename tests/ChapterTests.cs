@@ -376,6 +376,27 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void SettingsMusicToggleFadesTheChapterMusicOutAndBack()
+        {
+            using (World world = new World())
+            {
+                Open(world);
+                GoTo(world, 7);
+                world.Wait(4.5f);
+                AudioSource music = BGMusicHandler.Instance.gameObject.GetComponentsInChildren<AudioSource>().Single(s => s.isPlaying);
+                Assert.Equal(1f, music.volume);
+                world.TapWhenReady("GameCanvas/GamePlayCurrencyBar/settingBtn");
+                world.TapWhenReady("GameCanvas/SettingDialog/BGMButton");
+                world.Wait(4.5f);
+                Assert.Equal(0f, music.volume);
+                world.Tap("GameCanvas/SettingDialog/BGMButton");
+                world.Wait(4.5f);
+                Assert.Equal(1f, music.volume);
+                Assert.Equal("true", PlayerPrefs.GetString(GameData.GAME_DATA_PLAY_MUSIC_KEY, ""));
+            }
+        }
+
         // ---- helpers ----------------------------------------------------------------------------
 
         static int Row => DialogController.Instance.GetCurrectDesID();

@@ -154,6 +154,29 @@ namespace Tests
         }
 
         [Fact]
+        public void FirstOpenPlaysChapterOneFreeAndAPausedChapterResumesOnTheNextLaunch()
+        {
+            using (World world = new World())
+            {
+                world.PassFirstLaunchDialogs();
+                world.WaitFor(() => world.Scene == "GamePlayScene" && world.Screen.Contains("Summer. A new town"), "chapter 1");
+                Assert.Equal(5, world.Account.KeyCount);
+                Assert.DoesNotContain(world.Server.Requests, r => r.Field("action_type") == "book_start");
+
+                DialogController.Instance.GoToActionByID(9);
+                world.Wait(1);
+                world.Host.Run("pause");
+                world.Wait(0.1f);
+                world.Launch();
+                world.WaitFor(() => world.Scene == "GamePlayScene" && DialogController.Instance != null && DialogController.Instance.GetCurrectDesID() == 9, "chapter 1 at row 9");
+                Assert.False(GameData.getInstance().NeedToResume());
+
+                world.Launch();
+                world.WaitFor(() => world.Scene == "MainScene", "the shelf");
+            }
+        }
+
+        [Fact]
         public void TokenErrorAndMaintenanceAnswersLeadBackToTheSplash()
         {
             using (World world = new World())

@@ -47,6 +47,7 @@ namespace Tests
         /// <summary>Starts the game as a new process would; PlayerPrefs and the server's accounts stay.</summary>
         public void Launch()
         {
+            EngineHost.Reset();
             resetStatics();
             typeof(CompleteProject.Purchaser).GetField("m_StoreController", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(CompleteProject.Purchaser).GetField("m_StoreExtensionProvider", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
