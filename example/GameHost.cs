@@ -16,7 +16,7 @@ namespace Example
         public readonly GameServerHost Server;
         private readonly string playerPrefsFile;
 
-        /// <summary>Starts the server over dataFolder; PlayerPrefs live in playerPrefsFile.</summary>
+        /// <summary>Starts the server over dataFolder; PlayerPrefs live in playerPrefsFile (null: in memory only).</summary>
         public GameHost(string dataFolder, string playerPrefsFile)
         {
             this.playerPrefsFile = playerPrefsFile;

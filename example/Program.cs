@@ -10,7 +10,8 @@ namespace Example
         static void Main(string[] args)
         {
             string dataFolder = Path.Combine(AppContext.BaseDirectory, "data");
-            string playerPrefsFile = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "playerprefs.json");
+            // Without a file, PlayerPrefs last for this run only, so every plain start is a first launch.
+            string playerPrefsFile = args.Length > 0 ? args[0] : null;
             using (GameHost host = new GameHost(dataFolder, playerPrefsFile))
             {
                 host.Launch();

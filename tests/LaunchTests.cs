@@ -1,5 +1,6 @@
 // First launch and sign-in: language, EULA, login or later, server handshake, routing, session
 // errors (issue 6), and the start up to the shelf (issue 5).
+using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -103,6 +104,33 @@ namespace Tests
                 Assert.Equal(5, GameData.getInstance().getUserKey());
                 Assert.Equal(20, GameData.getInstance().getUserGem());
                 Assert.Equal(10, GameData.chapterCompleteReward);
+            }
+        }
+
+        [Fact]
+        public void HandshakeSendsLocalProgressOnceThenTakesTheServersRowsAndLook()
+        {
+            using (World world = new World())
+            {
+                world.ReturningPlayerToShelf();
+                PlayerPrefs.SetString(GameData.GAME_DATA_SEND_ROW_DATA_TO_SERVER_KEY, "");
+                PlayerPrefs.SetString(GameData.GAME_DATA_CURRENT_BOOK_KEY, "1");
+                PlayerPrefs.SetString(GameData.GAME_DATA_CURRENT_CHAPTER_KEY, "2");
+                PlayerPrefs.SetString("book_1_chapter_2_" + GameData.GAME_DATA_CHAPTER_CURRECT_ROW_KEY, "6");
+                int before = world.Server.Requests.Count;
+                world.RelaunchToShelf();
+                string[] handshake = world.Server.Requests.Skip(before).Select(r => r.Endpoint).ToArray();
+                Assert.True(Array.IndexOf(handshake, "update_book_status_api.php") < Array.IndexOf(handshake, "get_account_api.php"));
+                Assert.Equal(6, world.Account.FindStatus(1, 2).chapter_index);
+
+                world.Account.FindStatus(1, 2).chapter_index = 12;
+                world.Account.FindStatus(1, 2).game_name = "Zoe";
+                world.Account.GetOrAddStatus(1, 1).game_name = "Zoe";
+                before = world.Server.Requests.Count;
+                world.RelaunchToShelf();
+                Assert.DoesNotContain(world.Server.Requests.Skip(before), r => r.Endpoint == "update_book_status_api.php");
+                Assert.Equal("12", PlayerPrefs.GetString("book_1_chapter_2_" + GameData.GAME_DATA_CHAPTER_CURRECT_ROW_KEY, ""));
+                Assert.Equal("Zoe", GamePlayerPrefs.loadPlayerData(GameData.GET_PLAYER_NAME_KEY, 1, 1));
             }
         }
 
