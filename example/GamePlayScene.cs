@@ -91,10 +91,7 @@ namespace Example
             chat.MessageBoxHolderTrasnform_Left = Anchor(t, "messageBoxLeft", -80, -300);
             chat.MessageBoxHolderTrasnform_Right = Anchor(t, "messageBoxRight", 80, -300);
             chat.TextButtonParentTransform = Anchor(t, "choiceButtons", 0, -400);
-            chat.TextChoiceButton = Prefabs.Load<TextChoiceButton>("Prefabs/Dialog/TextChoiceButton");
-            chat.TextChoiceButton_Gem = Prefabs.Load<TextChoiceButton>("Prefabs/Dialog/TextChoiceButton_Gem");
-            chat.TextChoiceButton_Percentage = Prefabs.Load<TextChoiceButton>("Prefabs/Dialog/TextChoiceButton_Percentage");
-            chat.TextChoiceButton_Gem_Percentage = Prefabs.Load<TextChoiceButton>("Prefabs/Dialog/TextChoiceButton_Gem_Percentage");
+            ChoiceButtonPrefabs(chat);
             chat.BoxPool = Pool(t, "Prefabs/Dialog/GenericMessageBox", 4);
             Ui.Set(chat, "animateStartPosition_Left", new Vector3(-900, -100, 0));
             Ui.Set(chat, "animateStartPosition_Right", new Vector3(900, -100, 0));
@@ -172,6 +169,15 @@ namespace Example
             return dialog;
         }
 
+        /// <summary>The four text-choice prefabs: plain, with a gem price, with a vote share, with both.</summary>
+        static void ChoiceButtonPrefabs(Dialog dialog)
+        {
+            foreach (string kind in new[] { "", "_Gem", "_Percentage", "_Gem_Percentage" })
+            {
+                Ui.Set(dialog, "TextChoiceButton" + kind, Prefabs.Load<TextChoiceButton>("Prefabs/Dialog/TextChoiceButton" + kind));
+            }
+        }
+
         /// <summary>The phone chat: a new bubble per line, older ones pushed up; choices under the newest.</summary>
         static IMDialogSystem IMChat(Transform parent)
         {
@@ -181,10 +187,7 @@ namespace Example
             im.MessageBoxHolderTrasnform_Left = Anchor(t, "messageBoxLeft", -80, -300);
             im.MessageBoxHolderTrasnform_Right = Anchor(t, "messageBoxRight", 80, -300);
             im.TextButtonParentTransform = Anchor(t, "choiceButtons", 0, -450);
-            im.TextChoiceButton = Prefabs.Load<TextChoiceButton>("Prefabs/Dialog/TextChoiceButton");
-            im.TextChoiceButton_Gem = Prefabs.Load<TextChoiceButton>("Prefabs/Dialog/TextChoiceButton_Gem");
-            im.TextChoiceButton_Percentage = Prefabs.Load<TextChoiceButton>("Prefabs/Dialog/TextChoiceButton_Percentage");
-            im.TextChoiceButton_Gem_Percentage = Prefabs.Load<TextChoiceButton>("Prefabs/Dialog/TextChoiceButton_Gem_Percentage");
+            ChoiceButtonPrefabs(im);
             // Bubbles above y 1000 go back to the pool: at most five are up at once.
             im.BoxPool = Pool(t, "Prefabs/Dialog/IMMessageBox", 8);
             Ui.Set(im, "animateStartPosition_Left", new Vector3(-900, -300, 0));
