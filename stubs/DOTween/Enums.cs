@@ -27,5 +27,5 @@ namespace DG.Tweening
     public enum PathType { Linear, CatmullRom }
 
     /// <summary>How a path tween would orient its target; the stand-in moves only, so this is not used.</summary>
-    public enum PathMode { Ignore, Full3D, TopDown2D, Sidescroller2D }
+    public enum PathMode { Full3D, Sidescroller2D }
 }

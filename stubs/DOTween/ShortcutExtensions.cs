@@ -31,10 +31,10 @@ namespace DG.Tweening
             });
         }
 
-        public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
+        public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
         {
             Vector3 from = default;
-            return Create(target, duration, () => from = target.position, p => target.position = Lerp(from, endValue, p, snapping));
+            return Create(target, duration, () => from = target.position, p => target.position = Lerp(from, endValue, p, false));
         }
 
         public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
@@ -43,13 +43,13 @@ namespace DG.Tweening
             return Create(target, duration, () => from = target.localPosition, p => target.localPosition = Lerp(from, endValue, p, snapping));
         }
 
-        public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false)
+        public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration)
         {
             float from = 0f;
             return Create(target, duration, () => from = target.localPosition.x, p =>
             {
                 Vector3 v = target.localPosition;
-                target.localPosition = new Vector3(Lerp(from, endValue, p, snapping), v.y, v.z);
+                target.localPosition = new Vector3(Lerp(from, endValue, p, false), v.y, v.z);
             });
         }
 
@@ -150,17 +150,6 @@ namespace DG.Tweening
 
         /// <summary>Fades the alpha of an Image, a Text or a TMP_Text.</summary>
         public static Tweener DOFade(this Graphic target, float endValue, float duration)
-        {
-            float from = 0f;
-            return Create(target, duration, () => from = target.color.a, p =>
-            {
-                Color c = target.color;
-                c.a = Lerp(from, endValue, p, false);
-                target.color = c;
-            });
-        }
-
-        public static Tweener DOFade(this SpriteRenderer target, float endValue, float duration)
         {
             float from = 0f;
             return Create(target, duration, () => from = target.color.a, p =>

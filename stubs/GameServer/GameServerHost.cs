@@ -137,7 +137,7 @@ namespace GameServer
                         request.InputStream.CopyTo(ms);
                         raw = ms.ToArray();
                     }
-                    Dictionary<string, string> form = Helpers.ParseForm(request.Url.Query, request.ContentType, raw);
+                    Dictionary<string, string> form = Helpers.ParseForm(raw);
                     string text = Answer(last, form, out status, out bool isJson);
                     contentType = isJson ? "application/json; charset=utf-8" : "text/plain; charset=utf-8";
                     body = Encoding.UTF8.GetBytes(text);

@@ -73,20 +73,11 @@ namespace GameServer
             return false;
         }
 
-        /// <summary>Form fields of an x-www-form-urlencoded or multipart/form-data body, plus the query string.</summary>
-        public static Dictionary<string, string> ParseForm(string query, string contentType, byte[] body)
+        /// <summary>Form fields of an x-www-form-urlencoded body.</summary>
+        public static Dictionary<string, string> ParseForm(byte[] body)
         {
             var form = new Dictionary<string, string>();
-            AddUrlEncoded(form, (query ?? "").TrimStart('?'));
-            contentType = contentType ?? "";
-            if (contentType.StartsWith("multipart/form-data", StringComparison.OrdinalIgnoreCase))
-            {
-                AddMultipart(form, contentType, body);
-            }
-            else
-            {
-                AddUrlEncoded(form, Encoding.UTF8.GetString(body));
-            }
+            AddUrlEncoded(form, Encoding.UTF8.GetString(body));
             return form;
         }
 
@@ -104,26 +95,6 @@ namespace GameServer
         static string Decode(string s)
         {
             return Uri.UnescapeDataString(s.Replace('+', ' '));
-        }
-
-        static void AddMultipart(Dictionary<string, string> form, string contentType, byte[] body)
-        {
-            int b = contentType.IndexOf("boundary=", StringComparison.OrdinalIgnoreCase);
-            if (b < 0) return;
-            string boundary = "--" + contentType.Substring(b + 9).Trim().Trim('"');
-            string text = Encoding.UTF8.GetString(body);
-            foreach (string part in text.Split(boundary))
-            {
-                int headEnd = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-                if (headEnd < 0) continue;
-                string head = part.Substring(0, headEnd);
-                int n = head.IndexOf("name=\"", StringComparison.OrdinalIgnoreCase);
-                if (n < 0) continue;
-                int nEnd = head.IndexOf('"', n + 6);
-                string value = part.Substring(headEnd + 4);
-                if (value.EndsWith("\r\n", StringComparison.Ordinal)) value = value.Substring(0, value.Length - 2);
-                form[head.Substring(n + 6, nEnd - n - 6)] = value;
-            }
         }
 
         /// <summary>Every file under the folder as a zip entry named by its path relative to the folder.</summary>

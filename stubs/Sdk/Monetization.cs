@@ -6,7 +6,7 @@ namespace UnityEngine.Monetization
 {
     public delegate void ShowAdFinishCallback(ShowResult finishState);
 
-    public enum ShowResult { Failed, Skipped, Finished }
+    public enum ShowResult { Finished }
 
     public class PlacementContent
     {

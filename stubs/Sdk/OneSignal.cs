@@ -8,7 +8,7 @@ public static class OneSignal
 
     public delegate void NotificationReceived(OSNotification notification);
 
-    public enum OSInFocusDisplayOption { None, InAppAlert, Notification }
+    public enum OSInFocusDisplayOption { InAppAlert, Notification }
 
     private static OSInFocusDisplayOption displayType = OSInFocusDisplayOption.InAppAlert;
 

@@ -73,7 +73,6 @@ namespace UnityEngine
         [SerializeField] bool m_PlayOnAwake = true;
         [SerializeField] bool m_Loop;
         [SerializeField] float m_Volume = 1f;
-        [SerializeField] bool m_Mute;
         bool playing;
 
         public AudioClip clip
@@ -98,12 +97,6 @@ namespace UnityEngine
         {
             get => m_Volume;
             set => m_Volume = Mathf.Clamp01(value);
-        }
-
-        public bool mute
-        {
-            get => m_Mute;
-            set => m_Mute = value;
         }
 
         public bool isPlaying => playing && m_Clip != null;
@@ -153,18 +146,11 @@ namespace UnityEngine
     public sealed class SpriteRenderer : Component
     {
         [SerializeField] Sprite m_Sprite;
-        [SerializeField] Color m_Color = Color.white;
 
         public Sprite sprite
         {
             get => m_Sprite;
             set => m_Sprite = value;
-        }
-
-        public Color color
-        {
-            get => m_Color;
-            set => m_Color = value;
         }
     }
 

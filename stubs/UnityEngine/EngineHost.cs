@@ -71,9 +71,6 @@ namespace UnityEngine
         /// <summary>Next frame: mouse button 0 goes down at this screen position; the frame after, it comes up.</summary>
         public static void Click(Vector2 screenPosition) => Input.QueueClick(screenPosition);
 
-        /// <summary>Next frame: GetKeyDown(key) is true.</summary>
-        public static void PressKey(KeyCode key) => Input.QueueKey(key);
-
         /// <summary>Root objects of the loaded scenes, then the DontDestroyOnLoad ones, in sibling order.</summary>
         public static List<GameObject> Roots() => Engine.Roots();
 
@@ -95,7 +92,6 @@ namespace UnityEngine
             Input.Reset();
             PlayerPrefs.Reset();
             Resources.Reset();
-            EventSystems.EventSystem.Reset();
             Random.Reset();
             Time.Reset();
         }

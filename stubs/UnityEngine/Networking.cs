@@ -15,8 +15,6 @@ namespace UnityEngine
         public WWWForm() { }
 
         public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
-
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture));
     }
 }
 
@@ -35,7 +33,6 @@ namespace UnityEngine.Networking
 
         sealed class Answer
         {
-            public long code;
             public byte[] body;
             public string error;
         }
@@ -63,15 +60,11 @@ namespace UnityEngine.Networking
             downloadHandler = handler;
         }
 
-        public string url => requestUrl;
         public DownloadHandler downloadHandler { get; set; }
         public bool isDone { get; private set; }
         public bool isError { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
         public float downloadProgress => isDone ? 1f : 0f;
-
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, HttpMethod.Get, null, new DownloadHandler());
 
         public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields)
         {
@@ -111,7 +104,6 @@ namespace UnityEngine.Networking
                     int code = (int)response.StatusCode;
                     return new Answer
                     {
-                        code = code,
                         body = body,
                         error = code >= 400 ? "HTTP/1.1 " + code + " " + response.ReasonPhrase : null,
                     };
@@ -129,7 +121,6 @@ namespace UnityEngine.Networking
 
         void Apply(Answer answer)
         {
-            responseCode = answer.code;
             error = answer.error;
             isError = answer.error != null;
             downloadHandler?.Receive(answer.body ?? new byte[0]);

@@ -92,8 +92,6 @@ namespace UnityEngine
 
         public Transform transform => transformValue;
 
-        public GameObject gameObject => this;
-
         public string tag
         {
             get => tagValue;
@@ -135,26 +133,24 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>Components of type T on this object and its descendants (inactive ones only when asked).</summary>
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        /// <summary>Components of type T on this object and its active descendants.</summary>
+        public T[] GetComponentsInChildren<T>()
         {
             var result = new List<T>();
-            CollectInChildren(this, includeInactive, result);
+            CollectInChildren(this, result);
             return result.ToArray();
         }
 
-        static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> result)
+        static void CollectInChildren<T>(GameObject go, List<T> result)
         {
-            if (!includeInactive && !go.activeSelfValue) return;
+            if (!go.activeSelfValue) return;
             foreach (var c in go.components)
                 if (!c.isDestroyed && c is T found) result.Add(found);
             foreach (var child in go.transformValue.children.ToArray())
-                CollectInChildren(child.owner, includeInactive, result);
+                CollectInChildren(child.owner, result);
         }
 
         public T AddComponent<T>() where T : Component => (T)Engine.AddComponent(this, typeof(T));
-
-        public Component AddComponent(Type componentType) => Engine.AddComponent(this, componentType);
 
         /// <summary>
         /// Finds an active object by name, or by path "a/b" (which may start at any object unless it
@@ -173,12 +169,6 @@ namespace UnityEngine
 
         public Transform transform => owner?.transformValue;
 
-        public string tag
-        {
-            get => owner?.tag;
-            set { if (owner != null) owner.tag = value; }
-        }
-
         internal override string GetName() => owner != null ? owner.name : base.GetName();
 
         internal override void SetName(string value)
@@ -189,10 +179,8 @@ namespace UnityEngine
 
         public T GetComponent<T>() => owner == null ? default : owner.GetComponent<T>();
 
-        public Component GetComponent(Type type) => owner?.GetComponent(type);
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
-            => owner == null ? new T[0] : owner.GetComponentsInChildren<T>(includeInactive);
+        public T[] GetComponentsInChildren<T>()
+            => owner == null ? new T[0] : owner.GetComponentsInChildren<T>();
     }
 
     public class Behaviour : Component

@@ -20,8 +20,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue) =>
             key != null && values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
 
-        public static int GetInt(string key) => GetInt(key, 0);
-
         public static int GetInt(string key, int defaultValue) =>
             key != null && values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
 

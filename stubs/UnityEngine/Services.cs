@@ -50,25 +50,23 @@ namespace UnityEngine
         }
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began }
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public TouchPhase phase { get; set; }
     }
 
-    public enum KeyCode { None, Escape, S }
+    public enum KeyCode { Escape, S }
 
-    /// <summary>Input driven by what the host queued (EngineHost.Click / PressKey); there are never touches.</summary>
+    /// <summary>Input driven by what the host queued (EngineHost.Click); there are never touches or keys.</summary>
     public static class Input
     {
         struct FrameInput
         {
-            public bool down, held, up, hasPosition;
+            public bool down, hasPosition;
             public Vector2 position;
-            public KeyCode key;
         }
 
         static readonly Queue<FrameInput> queued = new Queue<FrameInput>();
@@ -76,22 +74,17 @@ namespace UnityEngine
         static Vector3 mouse;
 
         public static int touchCount => 0;
-        public static Touch[] touches => new Touch[0];
         public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
 
         public static Vector3 mousePosition => mouse;
         public static bool GetMouseButtonDown(int button) => button == 0 && current.down;
-        public static bool GetMouseButton(int button) => button == 0 && current.held;
-        public static bool GetMouseButtonUp(int button) => button == 0 && current.up;
-        public static bool GetKeyDown(KeyCode key) => key != KeyCode.None && current.key == key;
+        public static bool GetKeyDown(KeyCode key) => false;
 
         internal static void QueueClick(Vector2 position)
         {
-            queued.Enqueue(new FrameInput { down = true, held = true, hasPosition = true, position = position });
-            queued.Enqueue(new FrameInput { up = true, hasPosition = true, position = position });
+            queued.Enqueue(new FrameInput { down = true, hasPosition = true, position = position });
+            queued.Enqueue(new FrameInput { hasPosition = true, position = position });
         }
-
-        internal static void QueueKey(KeyCode key) => queued.Enqueue(new FrameInput { key = key });
 
         internal static void BeginFrame()
         {
@@ -109,9 +102,7 @@ namespace UnityEngine
 
     public enum RuntimePlatform { OSXPlayer, IPhonePlayer, Android }
 
-    public enum SystemLanguage { English }
-
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
     /// <summary>Fixed answers of an Android player, version 1.0.0.</summary>
     public static class Application
@@ -121,7 +112,6 @@ namespace UnityEngine
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static int targetFrameRate { get; set; } = -1;
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
@@ -133,7 +123,6 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width => 1024;
         public static int height => 1024;
     }
 
@@ -163,23 +152,19 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
     public sealed class RangeAttribute : PropertyAttribute
     {
-        public readonly float min;
-        public readonly float max;
-        public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+        public RangeAttribute(float min, float max) { }
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
     public class HeaderAttribute : PropertyAttribute
     {
-        public readonly string header;
-        public HeaderAttribute(string header) { this.header = header; }
+        public HeaderAttribute(string header) { }
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
     public class TooltipAttribute : PropertyAttribute
     {
-        public readonly string tooltip;
-        public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
+        public TooltipAttribute(string tooltip) { }
     }
 
     /// <summary>Components listed here are added (if missing) before the script itself, so they exist in its Awake.</summary>
@@ -188,18 +173,14 @@ namespace UnityEngine
     {
         public Type m_Type0;
         public Type m_Type1;
-        public Type m_Type2;
 
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
         public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-        { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
 
         internal IEnumerable<Type> Types()
         {
             if (m_Type0 != null) yield return m_Type0;
             if (m_Type1 != null) yield return m_Type1;
-            if (m_Type2 != null) yield return m_Type2;
         }
     }
 

@@ -37,7 +37,6 @@ namespace TMPro
     {
         [SerializeField] string m_text = "";
         [SerializeField] int m_maxVisibleCharacters = 99999;
-        [SerializeField] float m_fontSize = 36f;
         TMP_TextInfo info;
         string measured;
 
@@ -51,12 +50,6 @@ namespace TMPro
         {
             get => m_maxVisibleCharacters;
             set => m_maxVisibleCharacters = value;
-        }
-
-        public float fontSize
-        {
-            get => m_fontSize;
-            set => m_fontSize = value;
         }
 
         /// <summary>Counts for the current text.</summary>
@@ -82,8 +75,5 @@ namespace TMPro
         public float preferredHeight => textInfo.lineCount * 40f;
     }
 
-    public class TextMeshProUGUI : TMP_Text
-    {
-        public void UpdateFontAsset() { }
-    }
+    public class TextMeshProUGUI : TMP_Text { }
 }

@@ -81,8 +81,6 @@ namespace UnityEngine
 
         public int childCount => children.Count;
 
-        public Transform GetChild(int index) => children[index];
-
         public void SetParent(Transform parent) => SetParent(parent, true);
 
         /// <summary>Moves this object under the parent (null = scene root); keeps the world position and scale when asked.</summary>
@@ -156,8 +154,6 @@ namespace UnityEngine
             if (siblings != null) Move(siblings, this, index);
             else if (roots != null) Move(roots, owner, index);
         }
-
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
 
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 

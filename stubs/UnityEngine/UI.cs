@@ -19,16 +19,9 @@ namespace UnityEngine.Events
     {
         readonly List<Delegate> listeners = new List<Delegate>();
 
-        public void RemoveAllListeners() => listeners.Clear();
-
         internal void Add(Delegate call)
         {
             if (call != null) listeners.Add(call);
-        }
-
-        internal void Remove(Delegate call)
-        {
-            if (call != null) listeners.RemoveAll(d => d.Equals(call));
         }
 
         internal Delegate[] Snapshot() => listeners.ToArray();
@@ -56,7 +49,6 @@ namespace UnityEngine.Events
     {
         public UnityEvent() { }
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
 
         /// <summary>Calls the listeners present when Invoke starts, in the order they were added.</summary>
         public void Invoke()
@@ -70,7 +62,6 @@ namespace UnityEngine.Events
     {
         public UnityEvent() { }
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
 
         public void Invoke(T0 arg0)
         {
@@ -84,43 +75,6 @@ namespace UnityEngine.EventSystems
     public abstract class UIBehaviour : MonoBehaviour
     {
         public virtual bool IsActive() => isActiveAndEnabled;
-    }
-
-    /// <summary>The event system; current is the last one enabled, or a detached default. There is no layout, so RaycastAll finds nothing.</summary>
-    public class EventSystem : UIBehaviour
-    {
-        static EventSystem enabledCurrent;
-        static EventSystem fallback;
-
-        public static EventSystem current
-        {
-            get
-            {
-                if (enabledCurrent != null && enabledCurrent.isActiveAndEnabled) return enabledCurrent;
-                return fallback ??= new EventSystem();
-            }
-        }
-
-        void OnEnable() => enabledCurrent = this;
-
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) => raycastResults.Clear();
-
-        internal static void Reset()
-        {
-            enabledCurrent = null;
-            fallback = null;
-        }
-    }
-
-    public class PointerEventData
-    {
-        public PointerEventData(EventSystem eventSystem) { }
-        public Vector2 position { get; set; }
-    }
-
-    public struct RaycastResult
-    {
-        public GameObject gameObject { get; set; }
     }
 }
 
@@ -243,15 +197,10 @@ namespace UnityEngine.UI
         [Serializable]
         public class OnChangeEvent : UnityEvent<string> { }
 
-        [Serializable]
-        public class SubmitEvent : UnityEvent<string> { }
-
         [SerializeField] string m_Text = "";
-        [SerializeField] int m_CharacterLimit;
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
 
-        /// <summary>Setting a different text raises onValueChanged (the character limit applies to typing only).</summary>
+        /// <summary>Setting a different text raises onValueChanged.</summary>
         public string text
         {
             get => m_Text;
@@ -264,22 +213,10 @@ namespace UnityEngine.UI
             }
         }
 
-        public int characterLimit
-        {
-            get => m_CharacterLimit;
-            set => m_CharacterLimit = value < 0 ? 0 : value;
-        }
-
         public OnChangeEvent onValueChanged
         {
             get => m_OnValueChanged;
             set => m_OnValueChanged = value;
-        }
-
-        public SubmitEvent onEndEdit
-        {
-            get => m_OnEndEdit;
-            set => m_OnEndEdit = value;
         }
     }
 }
