@@ -66,7 +66,10 @@ namespace Tests
                 world.Account.KeyCount = 3;
                 world.RelaunchToShelf();
                 Host_PauseAndResumeAfterAFreeKey(world);
-                world.WaitFor(() => world.Shows("Canvas/HeartRecoverDialog/CollectButton"), "the hearts recovered popup");
+                world.WaitFor(() => world.CanTap("Canvas/HeartRecoverDialog/CollectButton"), "the hearts recovered popup");
+                Assert.Equal("4", world.Text(Bar + "keyText"));
+                world.Tap("Canvas/HeartRecoverDialog/CollectButton");
+                world.WaitFor(() => !world.Shows("Canvas/HeartRecoverDialog/CollectButton"), "the popup to close");
                 Assert.Equal("4", world.Text(Bar + "keyText"));
             }
         }
@@ -75,6 +78,7 @@ namespace Tests
         {
             world.Host.Run("pause");
             GameData.nextFreeKeyTime = DateTime.UtcNow.AddSeconds(-1);
+            world.Account.FreeKeyDate = GameData.nextFreeKeyTime;
             world.Host.Run("resume");
         }
 

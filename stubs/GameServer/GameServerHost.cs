@@ -270,10 +270,11 @@ namespace GameServer
                     return RewardResult("200", acc.KeyCount, now, null);
 
                 case "update_daily_login_reward_api.php":
-                    if (!acc.IsFirstLogin)
-                        return RewardResult("102", acc.KeyCount, now, "login reward already collected");
+                    // The game's "hearts recovered" popup collects here too: after the first login
+                    // nothing more is granted and the key total is answered.
+                    if (acc.IsFirstLogin)
+                        acc.KeyCount += Helpers.IntOf(config, "daily_reward_hearts");
                     acc.IsFirstLogin = false;
-                    acc.KeyCount += Helpers.IntOf(config, "daily_reward_hearts");
                     return RewardResult("200", acc.KeyCount, now, null);
 
                 default: // send_iap_receipt_api.php
