@@ -63,6 +63,7 @@ namespace Example
             BookShelfBanner banner = Ui.Node("Banner", shelfObject.transform).AddComponent<BookShelfBanner>();
             banner.BannerSlideDuration = 5;
             banner.CurrentBannerImage = Ui.Button(banner.transform, "bannerImage", banner.InvokeBannerAction).GetComponent<Image>();
+            Ui.Set(banner, "bookShelfData", BookShelf);
             BookShelfContent content = Ui.Node("Content", shelfObject.transform).AddComponent<BookShelfContent>();
             content.CategoryPrefab = Prefabs.Load<BookShelfCategory>("Prefabs/BookShelf/BookShelfCategory");
             Ui.Set(shelf, "banner", banner);

@@ -15,6 +15,7 @@ public class BookShelfBanner : MonoBehaviour
 	[ReadOnly][SerializeField] private int bannerIndex;
 	[ReadOnly][SerializeField] private float bannerSlideTimer;
 	[ReadOnly][SerializeField] private List<Banner> banners;
+	[SerializeField] private BookShelfData bookShelfData;
 
 	public BookShelfData.Banner[] BannerList
 	{
@@ -27,10 +28,15 @@ public class BookShelfBanner : MonoBehaviour
 	void Update()
 	{
 		bannerSlideTimer += Time.deltaTime;
-		// The timer wraps each period, but nothing here swaps the images yet.
+		// Each period the next banner shows, round the list.
 		if (bannerSlideTimer > BannerSlideDuration)
 		{
 			bannerSlideTimer = 0f;
+			if (banners.Count > 0)
+			{
+				bannerIndex = (bannerIndex + 1) % banners.Count;
+				CurrentBannerImage.sprite = banners[bannerIndex].BannerImage;
+			}
 		}
 	}
 	public void SetBanner(BookShelfData.Banner[] bannerList)
@@ -49,6 +55,13 @@ public class BookShelfBanner : MonoBehaviour
 			banners.Add(new Banner(bannerList[i].banner_id,sprite, () => 
 			{
 				Debug.Log("BookID = "+ id);
+				// Opens the book's dialog as a tap on the book on the shelf does.
+				BookShelfData.Book book = bookShelfData.TryFindBook(id);
+				if (book != null && book.total_chapter > 0)
+				{
+					EventCenterExtension.RaiseEvent(this, EventNames.BookShelfBookSelected, book);
+					EventCenterExtension.RaiseEvent(this, EventNames.RequestSystemDialog, typeof(BookSystemDialog));
+				}
 			}));
 		}
 		// Starts over at the first banner; an empty list leaves no banner at index 0.

@@ -324,13 +324,12 @@ public class BookSystemDialog : SystemDialog
         }
         if (rightButton != null)
         {
-            // Right arrow is hidden only on exactly total_chapter; on the completion page (total +
-            // 1) it stays visible.
-            if (chapterID == bookData.total_chapter && rightButton.isActiveAndEnabled)
+            // Right arrow is hidden from total_chapter on, the completion page (total + 1) included.
+            if (chapterID >= bookData.total_chapter && rightButton.isActiveAndEnabled)
             {
                 disableButton(rightButton);
             }
-            if (chapterID != bookData.total_chapter && !rightButton.isActiveAndEnabled)
+            if (chapterID < bookData.total_chapter && !rightButton.isActiveAndEnabled)
             {
                 enableButton(rightButton);
             }

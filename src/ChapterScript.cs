@@ -10,7 +10,7 @@ public class ActionList
     [SerializeField] public int next_des_id = 1;
 
     /// <summary>
-    /// Always builds an Action, which itself holds one default dialog entry.
+    /// Always builds a StoryAction, which itself holds one default dialog entry.
     /// </summary>
     public ActionList()
     {

@@ -25,6 +25,7 @@ namespace Tests
                 Assert.Equal("Popular", world.Text("Canvas/BookShelf/Content/BookShelfCategory(Clone)/categoryName"));
                 Assert.Equal("Summer at Maple High", world.Text("Canvas/BookShelf/Content/BookShelfCategory(Clone)/books/bk_1_chp_1/bookName"));
                 Assert.NotNull(world.Find("Canvas/BookShelf/Content/BookShelfCategory(Clone)/books/bk_2_chp_1"));
+                Assert.Contains("Canvas/BookShelf/Content/BookShelfCategory(Clone)/books/bk_1_chp_1  [button] sprite=cover_book_1", world.Screen);
                 Assert.Equal(new[] { "force_upgrade_api.php", "get_token_api.php", "get_account_api.php", "game_config_api.php", "get_book_list_api.php", "bundles/master" },
                     world.Server.Requests.Select(r => r.Endpoint).Where(e => !e.StartsWith("update_book_status")).Take(6).ToArray());
             }

@@ -45,7 +45,7 @@ namespace Tests
                 world.TapWhenReady(Gift);
                 world.Wait(1);
                 Assert.False(world.Shows(Confirm + "WatchButton"));
-                Assert.Equal(3, world.Log.Split("rewarded video Show").Length - 1);
+                Assert.Equal(2, world.Log.Split("rewarded video Show (no reward)").Length - 1);
             }
         }
 
@@ -93,6 +93,8 @@ namespace Tests
                 world.TapWhenReady("Canvas/BookSystemDialog/PlayButton");
                 world.WaitFor(() => world.Shows("Canvas/OfferPopup/noKeyText"), "the shortage offer");
                 world.Wait(0.1f);
+                Assert.Equal("MainScene", world.Scene);
+                Assert.Equal("", PlayerPrefs.GetString("book_1_chapter_1_" + GameData.GAME_DATA_CHAPTER_CURRECT_ROW_KEY, ""));
                 Assert.Matches("^6d23h59m5[0-9]s left$", world.Text("Canvas/OfferPopup/ComboOffer/timerText"));
                 Assert.True(world.Shows("Canvas/OfferPopup/ComboOffer/comboOffer"));
                 world.Tap("Canvas/OfferPopup/CloseButton");

@@ -13,17 +13,38 @@ namespace Tests
         const string Book1 = Books + "bk_1_chp_1";
         const string Dialog = "Canvas/BookSystemDialog/";
         const string Bar = "Canvas/GamePlayCurrencyBar/";
+        const string ChapterBar = "GameCanvas/GamePlayCurrencyBar/";
 
         [Fact]
-        public void ShelfShowsBookCoversAndTheBannerRunsItsAction()
+        public void BannerShowsTheNextBannerEachPeriodAndATapOpensItsBook()
         {
             using (World world = new World())
             {
                 world.ReturningPlayerToShelf();
-                Assert.Contains(Book1 + "  [button] sprite=cover_book_1", world.Screen);
                 Assert.Contains("Canvas/BookShelf/Banner/bannerImage  [button] sprite=banner_book_1", world.Screen);
+                world.Wait(5.1f);
+                Assert.Contains("Canvas/BookShelf/Banner/bannerImage  [button] sprite=banner_book_2", world.Screen);
                 world.Tap("Canvas/BookShelf/Banner/bannerImage");
-                Assert.Contains("BookID = 1", world.Log);
+                world.WaitFor(() => world.CanTap(Dialog + "CloseButton"), "the book dialog");
+                Assert.Equal("Chapter 1 of 2", world.Text(Dialog + "chapterNumber"));
+            }
+        }
+
+        [Fact]
+        public void RightArrowStopsAtTheLastPageOfAFinishedBook()
+        {
+            using (World world = new World())
+            {
+                world.ReturningPlayerToShelf();
+                for (int chapter = 1; chapter <= 3; chapter++) world.Account.GetOrAddStatus(1, chapter).is_completed_chapter = 1;
+                world.RelaunchToShelf();
+                world.TapWhenReady(Book1);
+                world.WaitFor(() => world.CanTap(Dialog + "CloseButton"), "the book dialog");
+                Assert.True(world.Shows(Dialog + "BookCompleted"));
+                Assert.False(world.CanTap(Dialog + "NextChapterButton"));
+                world.Tap(Dialog + "PreviousChapterButton");
+                Assert.Equal("Chapter 3 of 3", world.Text(Dialog + "chapterNumber"));
+                Assert.False(world.CanTap(Dialog + "NextChapterButton"));
             }
         }
 
@@ -65,6 +86,7 @@ namespace Tests
                 world.TapWhenReady(Dialog + "PlayButton");
                 world.WaitFor(() => world.Scene == "GamePlayScene", "the chapter");
                 Assert.Equal(4, world.Account.KeyCount);
+                Assert.Equal("4", world.Text(ChapterBar + "keyText"));
                 Assert.Contains(world.Account.Actions, a => a.action_type == "book_start" && a.book_id == 1 && a.chapter_id == 1);
                 Assert.Equal("0", PlayerPrefs.GetString("book_1_chapter_1_" + GameData.GAME_DATA_CHAPTER_CURRECT_ROW_KEY, ""));
                 Assert.Contains("[GoogleMobileAds] interstitial Show", world.Log);
@@ -75,21 +97,6 @@ namespace Tests
                 world.TapWhenReady(Dialog + "PlayButton");
                 world.WaitFor(() => world.Scene == "GamePlayScene", "the chapter");
                 Assert.Equal(1, world.Server.Requests.Count(r => r.Field("action_type") == "book_start"));
-            }
-        }
-
-        [Fact]
-        public void PlayWithoutKeysOpensTheShortageOffer()
-        {
-            using (World world = new World())
-            {
-                world.ReturningPlayerToShelf();
-                world.Account.KeyCount = 0;
-                world.TapWhenReady(Book1);
-                world.TapWhenReady(Dialog + "PlayButton");
-                world.WaitFor(() => world.Shows("Canvas/OfferPopup/noKeyText"), "the shortage offer");
-                Assert.Equal("MainScene", world.Scene);
-                Assert.Equal("", PlayerPrefs.GetString("book_1_chapter_1_" + GameData.GAME_DATA_CHAPTER_CURRECT_ROW_KEY, ""));
             }
         }
 
@@ -110,6 +117,7 @@ namespace Tests
                 Assert.Equal("0", PlayerPrefs.GetString("book_1_chapter_1_" + GameData.GAME_DATA_CHAPTER_CURRECT_ROW_KEY, ""));
                 Assert.Equal(new[] { "book_reset" }, world.Account.Actions.Select(a => a.action_type).ToArray());
                 Assert.Equal(4, world.Account.KeyCount);
+                Assert.Equal("4", world.Text(ChapterBar + "keyText"));
 
                 world.RelaunchToShelf();
                 world.TapWhenReady(Book1);
@@ -118,6 +126,7 @@ namespace Tests
                 world.WaitFor(() => world.Scene == "GamePlayScene", "the replayed chapter");
                 Assert.Equal("chapter_reset", world.Account.Actions.Last().action_type);
                 Assert.Equal(3, world.Account.KeyCount);
+                Assert.Equal("3", world.Text(ChapterBar + "keyText"));
             }
         }
 

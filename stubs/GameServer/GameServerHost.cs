@@ -25,7 +25,6 @@ namespace GameServer
             "force_upgrade_api.php", "get_token_api.php", "get_account_api.php", "game_config_api.php",
             "get_book_list_api.php", "update_user_action_api.php", "update_book_status_api.php",
             "update_daily_reward_api.php", "update_daily_login_reward_api.php", "send_iap_receipt_api.php",
-            "update_user_facebook_api.php",
         };
 
         readonly string dataFolder;
@@ -47,8 +46,6 @@ namespace GameServer
         public string GameServerUrl => "127.0.0.1:" + Port;
         /// <summary>With the trailing slash; the game appends the bundle name.</summary>
         public string AssetBundleServerUrl => "http://127.0.0.1:" + Port + "/bundles/";
-        /// <summary>The server's clock (UTC). Tests may replace it to move time forward.</summary>
-        public Func<DateTime> UtcNow { get; set; } = () => DateTime.UtcNow;
 
         /// <summary>A snapshot of every request so far, in the order they were handled.</summary>
         public List<RecordedRequest> Requests
@@ -210,7 +207,7 @@ namespace GameServer
 
         string Compute(string endpoint, Dictionary<string, string> form, JsonObject upgrade)
         {
-            DateTime now = UtcNow();
+            DateTime now = DateTime.UtcNow;
             JsonObject config = Helpers.ReadObject(dataFolder, "game_config.json");
             switch (endpoint)
             {
@@ -245,11 +242,6 @@ namespace GameServer
                 // this server never issued); that progress has nowhere to go but is not refused.
                 if (acc != null) UpdateBookStatus(acc, form);
                 return Result(acc != null ? "ok" : "no account, not stored", "200");
-            }
-            if (endpoint == "update_user_facebook_api.php")
-            {
-                if (acc != null && Helpers.Str(form, "fb_id") != "") acc.FacebookId = form["fb_id"];
-                return Result("ok", "200");
             }
             if (acc == null)
             {

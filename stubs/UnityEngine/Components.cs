@@ -34,30 +34,6 @@ namespace UnityEngine
 
         public bool GetBool(string name) => bools.TryGetValue(name, out var v) && v;
 
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
-            new AnimatorStateInfo(state, 1f, (float)(Time.timeValue - stateStart));
-    }
-
-    public struct AnimatorStateInfo
-    {
-        readonly string stateName;
-        readonly float stateLength;
-        readonly float stateTime;
-
-        internal AnimatorStateInfo(string name, float length, float normalizedTime)
-        {
-            stateName = name;
-            stateLength = length;
-            stateTime = normalizedTime;
-        }
-
-        /// <summary>Clip length in seconds (always 1).</summary>
-        public float length => stateLength;
-
-        /// <summary>Seconds since the state started over the length: 1 or more means the clip has finished.</summary>
-        public float normalizedTime => stateTime;
-
-        public bool IsName(string name) => name == (stateName ?? "") || name == "Base Layer." + stateName;
     }
 
     /// <summary>A sound asset; only its name is kept.</summary>

@@ -155,13 +155,6 @@ namespace UnityEngine
             return null;
         }
 
-        internal static GameObject FindWithTag(string tag)
-        {
-            foreach (var go in ActiveObjects())
-                if (go.tag == tag) return go;
-            return null;
-        }
-
         // ---- components ----------------------------------------------------------------------
 
         internal static Component AddComponent(GameObject go, Type type)

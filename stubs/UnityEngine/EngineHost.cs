@@ -2,7 +2,6 @@
 // example program and the tests).
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 
 namespace UnityEngine
 {
@@ -34,18 +33,6 @@ namespace UnityEngine
         /// load; takes queued input; Start; Update; coroutines; end-of-frame coroutines; Destroys.
         /// </summary>
         public static void Step() => Engine.Step();
-
-        /// <summary>Runs frames until the condition holds (checked before each frame) or the real-time limit passes.</summary>
-        public static bool RunUntil(Func<bool> condition, double realSecondsLimit = 20)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (clock.Elapsed.TotalSeconds >= realSecondsLimit) return condition();
-                Engine.Step();
-            }
-            return true;
-        }
 
         /// <summary>
         /// Runs frames until that much scaled game time has passed (at least one frame). While

@@ -157,8 +157,6 @@ namespace UnityEngine
         /// has a leading '/'), over all loaded scenes and then the DontDestroyOnLoad objects.
         /// </summary>
         public static GameObject Find(string name) => Engine.Find(name);
-
-        public static GameObject FindGameObjectWithTag(string tag) => Engine.FindWithTag(tag);
     }
 
     public class Component : Object

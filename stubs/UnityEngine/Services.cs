@@ -117,8 +117,6 @@ namespace UnityEngine
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
 
         public static void CaptureScreenshot(string filename) { }
-
-        public static void LoadLevel(string name) => SceneManagement.SceneManager.LoadScene(name);
     }
 
     public static class Screen

@@ -68,9 +68,6 @@ namespace TMPro
 
         public void ForceMeshUpdate() { info = null; }
 
-        /// <summary>Counts for the given text, without changing the shown text.</summary>
-        public TMP_TextInfo GetTextInfo(string text) => TMP_TextInfo.Measure(text);
-
         /// <summary>40 units per line.</summary>
         public float preferredHeight => textInfo.lineCount * 40f;
     }

@@ -177,7 +177,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>UI transform. Size, pivot and anchored position are plain values; rect comes from sizeDelta and pivot.</summary>
+    /// <summary>UI transform. Size, pivot and anchored position are plain values.</summary>
     public sealed class RectTransform : Transform
     {
         Vector2 sizeDeltaValue = new Vector2(100f, 100f);
@@ -202,32 +202,6 @@ namespace UnityEngine
         {
             get => pivotValue;
             set => pivotValue = value;
-        }
-
-        public Rect rect => new Rect(-pivotValue.x * sizeDeltaValue.x, -pivotValue.y * sizeDeltaValue.y, sizeDeltaValue.x, sizeDeltaValue.y);
-
-        /// <summary>Upper-right corner relative to the anchors; setting it moves that corner only.</summary>
-        public Vector2 offsetMax
-        {
-            get => anchoredPositionValue + Vector2.Scale(sizeDeltaValue, Vector2.one - pivotValue);
-            set
-            {
-                Vector2 delta = value - offsetMax;
-                sizeDeltaValue += delta;
-                anchoredPositionValue += Vector2.Scale(delta, pivotValue);
-            }
-        }
-
-        /// <summary>Lower-left corner relative to the anchors; setting it moves that corner only.</summary>
-        public Vector2 offsetMin
-        {
-            get => anchoredPositionValue - Vector2.Scale(sizeDeltaValue, pivotValue);
-            set
-            {
-                Vector2 delta = value - offsetMin;
-                sizeDeltaValue -= delta;
-                anchoredPositionValue += Vector2.Scale(delta, Vector2.one - pivotValue);
-            }
         }
 
         internal override void CopyValuesFrom(Transform source)
