@@ -116,12 +116,12 @@ namespace Example
             Ui.Localized(go.transform.Find("HelpButton"), "Text", "common_setting_helpBtn");
             Ui.Button(go.transform, "CloseButton", dialog.CloseDialog);
             Ui.Localized(go.transform.Find("CloseButton"), "Text", "common_closeBtn");
-            Ui.Set(dialog, "sprite_BGMOn", null);
-            Ui.Set(dialog, "sprite_BGMOff", null);
-            Ui.Set(dialog, "sprite_SFXOn", null);
-            Ui.Set(dialog, "sprite_SFXOff", null);
-            Ui.Set(dialog, "sprite_FacebookLogin", null);
-            Ui.Set(dialog, "sprite_FacebookLogout", null);
+            Ui.Set(dialog, "sprite_BGMOn", Ui.Art("btn_bgm_on"));
+            Ui.Set(dialog, "sprite_BGMOff", Ui.Art("btn_bgm_off"));
+            Ui.Set(dialog, "sprite_SFXOn", Ui.Art("btn_sfx_on"));
+            Ui.Set(dialog, "sprite_SFXOff", Ui.Art("btn_sfx_off"));
+            Ui.Set(dialog, "sprite_FacebookLogin", Ui.Art("btn_facebook_login"));
+            Ui.Set(dialog, "sprite_FacebookLogout", Ui.Art("btn_facebook_logout"));
             return dialog;
         }
 
@@ -130,7 +130,7 @@ namespace Example
         /// offers sit beside iapScrollView, which the dialog switches off, because the purchase flow
         /// looks them up by name when the store is ready.
         /// </summary>
-        public static IAPDialogHandler Shop(Transform parent, GameObject bookShelfView)
+        public static CompleteProject.Purchaser Shop(Transform parent, GameObject bookShelfView)
         {
             GameObject go = Ui.Node("IAPDialog", parent);
             IAPDialogHandler shop = go.AddComponent<IAPDialogHandler>();
@@ -149,7 +149,7 @@ namespace Example
             Offer(offers, "keyBtnPrefab_3", "250 gems", purchaser.Buy250DiamondsBtn);
             Offer(offers, "keyBtnPrefab_4", "550 gems", purchaser.Buy550DiamondsBtn);
             Offer(offers, "keyBtnPrefab_5", "1500 gems", purchaser.Buy1500DiamondsBtn);
-            return shop;
+            return purchaser;
         }
 
         static void Offer(Transform parent, string name, string item, UnityEngine.Events.UnityAction buy)
@@ -159,8 +159,8 @@ namespace Example
             Ui.Label(priceBG, "TextMeshPro Text");
         }
 
-        /// <summary>"OfferPopup": the shortage offer opened by NotEnoughKey / NotEnoughGem.</summary>
-        public static IAPPromotionalDialog ShortageOffer(Transform parent)
+        /// <summary>"OfferPopup": the shortage offer opened by NotEnoughKey / NotEnoughGem; its single offers buy through the shop's purchaser.</summary>
+        public static IAPPromotionalDialog ShortageOffer(Transform parent, CompleteProject.Purchaser purchaser)
         {
             GameObject go = Ui.Node("OfferPopup", parent);
             go.AddComponent<Animator>();
@@ -172,10 +172,13 @@ namespace Example
             dialog.ComboOfferObject = Ui.Node("ComboOffer", go.transform, false);
             ComboExpireCheck combo = dialog.ComboOfferObject.AddComponent<ComboExpireCheck>();
             combo.timerText = Ui.Label(dialog.ComboOfferObject.transform, "timerText");
+            combo.ComboAvailableObjects.Add(combo.timerText.gameObject);
             combo.ComboAvailableObjects.Add(Ui.Label(dialog.ComboOfferObject.transform, "comboOffer", "Starter combo: 30 keys + 250 gems").gameObject);
             combo.ComboUnavailableObjects.Add(Ui.Label(dialog.ComboOfferObject.transform, "comboExpired", "Combo offer ended").gameObject);
-            dialog.KeyOfferObject = Ui.Label(go.transform, "KeyOffer", "30 keys", false).gameObject;
-            dialog.GemOfferObject = Ui.Label(go.transform, "GemOffer", "250 gems", false).gameObject;
+            dialog.KeyOfferObject = Ui.Button(go.transform, "KeyOffer", purchaser.Buy30KeysBtn, "30 keys").gameObject;
+            dialog.GemOfferObject = Ui.Button(go.transform, "GemOffer", purchaser.Buy250DiamondsBtn, "250 gems").gameObject;
+            dialog.KeyOfferObject.SetActive(false);
+            dialog.GemOfferObject.SetActive(false);
             Ui.Button(go.transform, "MoreOffersButton", dialog.MoreOfferBtn, "More offers");
             Ui.Button(go.transform, "CloseButton", dialog.ClosePopup, "Close");
             return dialog;

@@ -14,7 +14,8 @@ namespace Example
         /// <summary>
         /// One line per visible object that shows something: its path, text, sprite, animator state,
         /// and a mark on what can be tapped or typed into. Hidden parts (a transparent canvas group,
-        /// a zero scale, a dialog whose animator is not showing it) are left out.
+        /// a zero scale, a dialog whose animator is not showing it) are left out. Then the music
+        /// playing and the sound effects played since the last call.
         /// </summary>
         public static string Screen()
         {
@@ -24,7 +25,19 @@ namespace Example
                 if (root.activeSelf && !root.name.StartsWith("["))
                 {
                     describe(root.transform, root.name, output);
+                    foreach (AudioSource source in root.GetComponentsInChildren<AudioSource>())
+                    {
+                        if (source.isPlaying)
+                        {
+                            output.Append("music: " + source.clip.name + " volume " + source.volume.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) + "\n");
+                        }
+                    }
                 }
+            }
+            List<string> sounds = EngineHost.TakeSoundEffectsPlayed();
+            if (sounds.Count > 0)
+            {
+                output.Append("sound effects: " + string.Join(", ", sounds) + "\n");
             }
             return output.ToString().TrimEnd('\n');
         }

@@ -1,6 +1,7 @@
 // The example host: what Unity and the device would do around the game. It starts the game
 // server stand-in, registers the scenes and the prefab source with the engine stand-in, loads
-// SplashScene and carries out the user's commands (tap, type, wait, screen, pause, resume, quit).
+// SplashScene and carries out the user's commands (tap, type, wait, back, screen, pause, resume,
+// quit).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,11 +17,14 @@ namespace Example
         public readonly GameServerHost Server;
         private readonly string playerPrefsFile;
 
-        /// <summary>Starts the server over dataFolder; PlayerPrefs live in playerPrefsFile (null: in memory only).</summary>
+        /// <summary>
+        /// Starts the server over dataFolder; PlayerPrefs live in playerPrefsFile and the server's
+        /// accounts in a file beside it (null: both in memory only).
+        /// </summary>
         public GameHost(string dataFolder, string playerPrefsFile)
         {
             this.playerPrefsFile = playerPrefsFile;
-            Server = new GameServerHost(dataFolder);
+            Server = new GameServerHost(dataFolder, playerPrefsFile == null ? null : System.IO.Path.ChangeExtension(playerPrefsFile, ".accounts.json"));
             Server.Start();
         }
 
@@ -57,6 +61,10 @@ namespace Example
                     if (!float.TryParse(argument, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds)) return "wait needs seconds";
                     Wait(seconds);
                     return string.Empty;
+                case "back":
+                    EngineHost.PressKey(KeyCode.Escape);
+                    EngineHost.Step();
+                    return string.Empty;
                 case "screen":
                     return Display.Screen();
                 case "pause":
@@ -72,7 +80,7 @@ namespace Example
                 case "":
                     return string.Empty;
                 default:
-                    return "commands: tap <path>, type <path> <text>, wait <seconds>, screen, pause, resume, quit";
+                    return "commands: tap <path>, type <path> <text>, wait <seconds>, back, screen, pause, resume, quit";
             }
         }
 
@@ -141,7 +149,7 @@ namespace Example
 
         public static bool CanTap(GameObject target)
         {
-            if (target == null || !Display.Reachable(target.transform))
+            if (target == null || !Display.Reachable(target.transform) || !inFront(target.transform))
             {
                 return false;
             }
@@ -149,6 +157,24 @@ namespace Example
             Collider2D hotspot = target.GetComponent<Collider2D>();
             return control != null ? control.isActiveAndEnabled && control.IsInteractable()
                 : hotspot != null && hotspot.isActiveAndEnabled && Camera.main != null;
+        }
+
+        /// <summary>
+        /// A story dialog's controls take taps only while it shows the current row (a ChatDialog's
+        /// talk scene counts as it); what is in no story dialog always does.
+        /// </summary>
+        static bool inFront(Transform t)
+        {
+            for (; t != null; t = t.parent)
+            {
+                Dialog dialog = t.GetComponent<Dialog>();
+                if (dialog != null && DialogController.Instance != null)
+                {
+                    Dialog active = DialogController.Instance.ActiveDialog;
+                    return dialog == active || (active is ChatDialog chat && chat.chatSystem == dialog);
+                }
+            }
+            return true;
         }
 
         public bool Type(string path, string text)

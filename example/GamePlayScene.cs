@@ -37,10 +37,11 @@ namespace Example
             CurrencyBarHandler bar = CommonUi.CurrencyBar(canvas.transform, true);
             CommonUi.PauseBackdrop(canvas.transform);
             CommonUi.SettingDialog(canvas.transform);
-            CommonUi.Shop(canvas.transform, null);
-            CommonUi.ShortageOffer(canvas.transform);
+            CommonUi.ShortageOffer(canvas.transform, CommonUi.Shop(canvas.transform, null));
             dialogs.Add(Complete(bar.transform.Find("gemText")));
 
+            // The scene's music object: its Start fills the track pool before the first row plays.
+            new GameObject("BGMusicHandler").AddComponent<BGMusicHandler>();
             GameObject manager = new GameObject("VNManager");
             VNManager vn = manager.AddComponent<VNManager>();
             vn.DialogPanel = dialogPanel;
@@ -52,8 +53,8 @@ namespace Example
             controller.Effect = effect;
             manager.AddComponent<ChapterResourcesLoader>().DialogObjects = new List<Dialog>(dialogs);
 
-            // The pay sound's slot: ChoiceButton plays clip 0, a null slot plays nothing.
-            new GameObject("SoundEffect").AddComponent<SoundEffectHandler>().soundClips = new AudioClip[1];
+            // ChoiceButton plays clip 0, the choice click.
+            new GameObject("SoundEffect").AddComponent<SoundEffectHandler>().soundClips = new[] { Resources.Load<AudioClip>("Sounds/SFX/choice_click") };
             CommonUi.DialogCanvas();
             CommonUi.LoadingOverlay();
         }

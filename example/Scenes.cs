@@ -27,6 +27,7 @@ namespace Example
 
             GameObject canvas = Ui.Node("Canvas");
             Ui.Image(canvas.transform, "background", null);
+            Ui.Label(canvas.transform, "VersionInfoText").gameObject.AddComponent<VersionInfoText>();
             GameObject language = Ui.Node("LanguageSelect", canvas.transform);
             Ui.Group(language, 0);
             splash.languageSelect = language.AddComponent<LanguageSelect>();
@@ -88,8 +89,7 @@ namespace Example
             BookDialog(canvas.transform);
             ResetDialog(canvas.transform);
             CommonUi.SettingDialog(canvas.transform);
-            CommonUi.Shop(canvas.transform, shelfObject);
-            CommonUi.ShortageOffer(canvas.transform);
+            CommonUi.ShortageOffer(canvas.transform, CommonUi.Shop(canvas.transform, shelfObject));
 
             GameObject confirmAds = Ui.Node("ConfirmAdsDialog", canvas.transform);
             Ui.Group(confirmAds, 0);

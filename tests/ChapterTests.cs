@@ -377,6 +377,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ChapterLeftMidwayResumesAtItsRowOnTheNextStart()
+        {
+            using (World world = new World())
+            {
+                Open(world);
+                GoTo(world, 9);
+                world.Restart();
+                world.WaitFor(() => world.Scene == "GamePlayScene" && world.Screen.Contains("? Welcome to Maple High!\""), "the saved row", 60);
+                Assert.Equal(9, Row);
+            }
+        }
+
+        [Fact]
         public void SettingsMusicToggleFadesTheChapterMusicOutAndBack()
         {
             using (World world = new World())

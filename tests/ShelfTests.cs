@@ -193,7 +193,7 @@ namespace Tests
                 world.WaitFor(() => !world.Shows("Canvas/ResetProgressDialog/title"), "the popup to close");
                 Assert.True(world.Shows(Dialog + "chapterNumber"));
 
-                world.Tap(Bar + "homeBtn");
+                world.Host.Run("back");
                 world.WaitFor(() => !world.Shows(Dialog + "chapterNumber") && !world.Shows("Canvas/PauseBG"), "the dialog to close");
                 world.Wait(0.5f);
                 Assert.Contains(Bar + "homeBtn  [button] sprite=btn_home", world.Screen);

@@ -18,7 +18,7 @@ namespace Tests
     {
         public readonly string DataFolder;
         public readonly string PlayerPrefsFile;
-        public readonly GameHost Host;
+        public GameHost Host { get; private set; }
         private readonly StringWriter log = new StringWriter();
         private readonly TextWriter originalOut;
 
@@ -52,6 +52,15 @@ namespace Tests
             typeof(CompleteProject.Purchaser).GetField("m_StoreController", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(CompleteProject.Purchaser).GetField("m_StoreExtensionProvider", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Host.Launch();
+        }
+
+        /// <summary>Quits, then starts a new process with the same PlayerPrefs file (and so the same server accounts).</summary>
+        public void Restart()
+        {
+            Host.Quit();
+            Host.Dispose();
+            Host = new GameHost(DataFolder, PlayerPrefsFile);
+            Launch();
         }
 
         /// <summary>GameData's state back to what a new process starts with.</summary>

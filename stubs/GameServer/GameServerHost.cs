@@ -1,11 +1,13 @@
 // Stand-in for the game's HTTP server and bundle server (not rebuilt): it computes every answer
-// from the request and the in-memory accounts, and zips bundle folders of the data folder.
+// from the request and its accounts (in memory, or kept in a file), and zips bundle folders of the
+// data folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -33,12 +35,22 @@ namespace GameServer
         readonly Dictionary<string, Account> accounts = new Dictionary<string, Account>(StringComparer.Ordinal);
         readonly HashSet<string> tokens = new HashSet<string>(StringComparer.Ordinal);
         readonly HashSet<string> receipts = new HashSet<string>(StringComparer.Ordinal);
+        readonly string accountsFile;
         HttpListener listener;
         int nextAccountId = 1;
 
-        public GameServerHost(string dataFolder)
+        /// <param name="accountsFile">where the accounts are kept across starts (null: in memory only)</param>
+        public GameServerHost(string dataFolder, string accountsFile = null)
         {
             this.dataFolder = Path.GetFullPath(dataFolder);
+            this.accountsFile = accountsFile;
+            if (accountsFile == null || !File.Exists(accountsFile)) return;
+            foreach (Account acc in JsonSerializer.Deserialize<List<Account>>(File.ReadAllText(accountsFile), Helpers.Json))
+            {
+                accounts[acc.UserId] = acc;
+                nextAccountId = Math.Max(nextAccountId, acc.Id + 1);
+                receipts.UnionWith(acc.Receipts);
+            }
         }
 
         public int Port { get; private set; }
@@ -148,7 +160,8 @@ namespace GameServer
             catch (Exception e)
             {
                 Console.WriteLine("GameServer: request failed: " + e.Message);
-                try { response.Abort(); } catch (Exception) { }
+                try { response.StatusCode = 500; response.Close(); }
+                catch (Exception) { response.Abort(); }
             }
         }
 
@@ -198,6 +211,7 @@ namespace GameServer
                     else
                     {
                         answer = Compute(endpoint, form, upgrade);
+                        if (accountsFile != null) File.WriteAllText(accountsFile, JsonSerializer.Serialize(accounts.Values, Helpers.Json));
                     }
                 }
                 requests.Add(new RecordedRequest { Endpoint = endpoint, Form = form, StatusCode = status, Answer = answer });

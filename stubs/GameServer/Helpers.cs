@@ -19,6 +19,7 @@ namespace GameServer
         public static readonly JsonSerializerOptions Json = new JsonSerializerOptions
         {
             IncludeFields = true,
+            PreferredObjectCreationHandling = System.Text.Json.Serialization.JsonObjectCreationHandling.Populate,
             Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping,
         };
 

@@ -42,9 +42,11 @@ namespace UnityEngine
         internal AudioClip(string name) { this.name = name; }
     }
 
-    /// <summary>Records its clip and play state; nothing is heard.</summary>
+    /// <summary>Records its clip and play state, and the one-shot clips played; nothing is heard.</summary>
     public sealed class AudioSource : Behaviour
     {
+        internal static readonly List<string> oneShotsPlayed = new List<string>();
+
         [SerializeField] AudioClip m_Clip;
         [SerializeField] bool m_PlayOnAwake = true;
         [SerializeField] bool m_Loop;
@@ -81,7 +83,10 @@ namespace UnityEngine
 
         public void Stop() => playing = false;
 
-        public void PlayOneShot(AudioClip clip) { }
+        public void PlayOneShot(AudioClip clip)
+        {
+            if (clip != null) oneShotsPlayed.Add(clip.name);
+        }
     }
 
     /// <summary>A 2D camera: ScreenToWorldPoint maps the 1024 x 1024 screen at 100 pixels per unit around the camera.</summary>

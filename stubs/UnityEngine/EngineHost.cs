@@ -58,6 +58,17 @@ namespace UnityEngine
         /// <summary>Next frame: mouse button 0 goes down at this screen position; the frame after, it comes up.</summary>
         public static void Click(Vector2 screenPosition) => Input.QueueClick(screenPosition);
 
+        /// <summary>Next frame: the key goes down (GetKeyDown is true for that frame only).</summary>
+        public static void PressKey(KeyCode key) => Input.QueueKey(key);
+
+        /// <summary>The names of the clips played with PlayOneShot since the last call, in order.</summary>
+        public static List<string> TakeSoundEffectsPlayed()
+        {
+            var played = new List<string>(AudioSource.oneShotsPlayed);
+            AudioSource.oneShotsPlayed.Clear();
+            return played;
+        }
+
         /// <summary>Root objects of the loaded scenes, then the DontDestroyOnLoad ones, in sibling order.</summary>
         public static List<GameObject> Roots() => Engine.Roots();
 
@@ -66,7 +77,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Destroys every object at once (OnDisable/OnDestroy) and clears scenes, coroutines, queued
-        /// input, PlayerPrefs (memory and file binding), registered scenes, the prefab source and the
+        /// input, the one-shot clips played, PlayerPrefs (memory and file binding), registered scenes, the prefab source and the
         /// asset caches; time goes back to 0 with timeScale 1.
         /// </summary>
         public static void Reset()
@@ -77,6 +88,7 @@ namespace UnityEngine
             SceneManagement.SceneManager.Reset();
             Networking.UnityWebRequest.Reset();
             Input.Reset();
+            AudioSource.oneShotsPlayed.Clear();
             PlayerPrefs.Reset();
             Resources.Reset();
             Random.Reset();

@@ -60,13 +60,14 @@ namespace UnityEngine
 
     public enum KeyCode { Escape, S }
 
-    /// <summary>Input driven by what the host queued (EngineHost.Click); there are never touches or keys.</summary>
+    /// <summary>Input driven by what the host queued (EngineHost.Click, EngineHost.PressKey); there are never touches.</summary>
     public static class Input
     {
         struct FrameInput
         {
             public bool down, hasPosition;
             public Vector2 position;
+            public KeyCode? key;
         }
 
         static readonly Queue<FrameInput> queued = new Queue<FrameInput>();
@@ -78,13 +79,15 @@ namespace UnityEngine
 
         public static Vector3 mousePosition => mouse;
         public static bool GetMouseButtonDown(int button) => button == 0 && current.down;
-        public static bool GetKeyDown(KeyCode key) => false;
+        public static bool GetKeyDown(KeyCode key) => current.key == key;
 
         internal static void QueueClick(Vector2 position)
         {
             queued.Enqueue(new FrameInput { down = true, hasPosition = true, position = position });
             queued.Enqueue(new FrameInput { hasPosition = true, position = position });
         }
+
+        internal static void QueueKey(KeyCode key) => queued.Enqueue(new FrameInput { key = key });
 
         internal static void BeginFrame()
         {
