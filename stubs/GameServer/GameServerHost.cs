@@ -161,7 +161,7 @@ namespace GameServer
             {
                 Console.WriteLine("GameServer: request failed: " + e.Message);
                 try { response.StatusCode = 500; response.Close(); }
-                catch (Exception) { response.Abort(); }
+                catch (Exception) { try { response.Abort(); } catch (Exception) { } }
             }
         }
 
