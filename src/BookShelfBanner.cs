@@ -57,10 +57,9 @@ public class BookShelfBanner : MonoBehaviour
 				Debug.Log("BookID = "+ id);
 				// Opens the book's dialog as a tap on the book on the shelf does.
 				BookShelfData.Book book = bookShelfData.TryFindBook(id);
-				if (book != null && book.total_chapter > 0)
+				if (book != null)
 				{
-					EventCenterExtension.RaiseEvent(this, EventNames.BookShelfBookSelected, book);
-					EventCenterExtension.RaiseEvent(this, EventNames.RequestSystemDialog, typeof(BookSystemDialog));
+					BookShelfBook.SelectBook(this, book);
 				}
 			}));
 		}

@@ -33,12 +33,17 @@ public class BookShelfBook : MonoBehaviour
 
 	public void SelectBook()
 	{
+		SelectBook(this, bookData);
+	}
+
+	public static void SelectBook(object sender, BookShelfData.Book bookData)
+	{
 		// Books with no chapters can't be selected; a selection raises the book event before the
 		// dialog request.
 		if (bookData.total_chapter > 0)
 		{
-			EventCenterExtension.RaiseEvent(this, EventNames.BookShelfBookSelected, bookData);
-			EventCenterExtension.RaiseEvent(this,EventNames.RequestSystemDialog, typeof(BookSystemDialog));
+			EventCenterExtension.RaiseEvent(sender, EventNames.BookShelfBookSelected, bookData);
+			EventCenterExtension.RaiseEvent(sender,EventNames.RequestSystemDialog, typeof(BookSystemDialog));
 		}
 	}
 }
