@@ -130,7 +130,7 @@ namespace Example
         /// offers sit beside iapScrollView, which the dialog switches off, because the purchase flow
         /// looks them up by name when the store is ready.
         /// </summary>
-        public static CompleteProject.Purchaser Shop(Transform parent, GameObject bookShelfView)
+        public static IAPDialogHandler Shop(Transform parent, GameObject bookShelfView)
         {
             GameObject go = Ui.Node("IAPDialog", parent);
             IAPDialogHandler shop = go.AddComponent<IAPDialogHandler>();
@@ -149,7 +149,7 @@ namespace Example
             Offer(offers, "keyBtnPrefab_3", "250 gems", purchaser.Buy250DiamondsBtn);
             Offer(offers, "keyBtnPrefab_4", "550 gems", purchaser.Buy550DiamondsBtn);
             Offer(offers, "keyBtnPrefab_5", "1500 gems", purchaser.Buy1500DiamondsBtn);
-            return purchaser;
+            return shop;
         }
 
         static void Offer(Transform parent, string name, string item, UnityEngine.Events.UnityAction buy)
@@ -159,8 +159,8 @@ namespace Example
             Ui.Label(priceBG, "TextMeshPro Text");
         }
 
-        /// <summary>"OfferPopup": the shortage offer opened by NotEnoughKey / NotEnoughGem; its single offers buy through the shop's purchaser.</summary>
-        public static IAPPromotionalDialog ShortageOffer(Transform parent, CompleteProject.Purchaser purchaser)
+        /// <summary>"OfferPopup": the shortage offer opened by NotEnoughKey / NotEnoughGem.</summary>
+        public static IAPPromotionalDialog ShortageOffer(Transform parent)
         {
             GameObject go = Ui.Node("OfferPopup", parent);
             go.AddComponent<Animator>();
@@ -175,10 +175,8 @@ namespace Example
             combo.ComboAvailableObjects.Add(combo.timerText.gameObject);
             combo.ComboAvailableObjects.Add(Ui.Label(dialog.ComboOfferObject.transform, "comboOffer", "Starter combo: 30 keys + 250 gems").gameObject);
             combo.ComboUnavailableObjects.Add(Ui.Label(dialog.ComboOfferObject.transform, "comboExpired", "Combo offer ended").gameObject);
-            dialog.KeyOfferObject = Ui.Button(go.transform, "KeyOffer", purchaser.Buy30KeysBtn, "30 keys").gameObject;
-            dialog.GemOfferObject = Ui.Button(go.transform, "GemOffer", purchaser.Buy250DiamondsBtn, "250 gems").gameObject;
-            dialog.KeyOfferObject.SetActive(false);
-            dialog.GemOfferObject.SetActive(false);
+            dialog.KeyOfferObject = Ui.Label(go.transform, "KeyOffer", "30 keys", false).gameObject;
+            dialog.GemOfferObject = Ui.Label(go.transform, "GemOffer", "250 gems", false).gameObject;
             Ui.Button(go.transform, "MoreOffersButton", dialog.MoreOfferBtn, "More offers");
             Ui.Button(go.transform, "CloseButton", dialog.ClosePopup, "Close");
             return dialog;

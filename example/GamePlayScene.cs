@@ -37,7 +37,8 @@ namespace Example
             CurrencyBarHandler bar = CommonUi.CurrencyBar(canvas.transform, true);
             CommonUi.PauseBackdrop(canvas.transform);
             CommonUi.SettingDialog(canvas.transform);
-            CommonUi.ShortageOffer(canvas.transform, CommonUi.Shop(canvas.transform, null));
+            CommonUi.Shop(canvas.transform, null);
+            CommonUi.ShortageOffer(canvas.transform);
             dialogs.Add(Complete(bar.transform.Find("gemText")));
 
             // The scene's music object: its Start fills the track pool before the first row plays.

@@ -89,7 +89,8 @@ namespace Example
             BookDialog(canvas.transform);
             ResetDialog(canvas.transform);
             CommonUi.SettingDialog(canvas.transform);
-            CommonUi.ShortageOffer(canvas.transform, CommonUi.Shop(canvas.transform, shelfObject));
+            CommonUi.Shop(canvas.transform, shelfObject);
+            CommonUi.ShortageOffer(canvas.transform);
 
             GameObject confirmAds = Ui.Node("ConfirmAdsDialog", canvas.transform);
             Ui.Group(confirmAds, 0);
