@@ -72,9 +72,9 @@ public class APICaller : MonoBehaviour
                 
                 yield break;
             }
-			// A maintenance reply reuses the token error title but shows the message from the
-			// force upgrade data.
-			if (www.downloadHandler.text.Contains("maintenance"))
+			// A maintenance reply (the value "maintenance", not a field such as is_maintenance)
+			// reuses the token error title but shows the message from the force upgrade data.
+			if (www.downloadHandler.text.Contains("\"maintenance\""))
 			{
 				// Back to Splash Scene for in maintenancing.
 				string title = LocalizationManager.instance.GetLocalizedValue("common_tokenError_title");

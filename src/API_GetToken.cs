@@ -11,10 +11,10 @@ public static class API_GetToken
     public static APICall CreateAPICall()
     {
         string apiURL = GameData.GAME_SERVER_URL;
-        // A server address without a scheme is given plain http.
+        // A server address without a scheme is given https.
         if (!apiURL.StartsWith("http://") && !apiURL.StartsWith("https://"))
         {
-            apiURL = "http://" + apiURL;
+            apiURL = "https://" + apiURL;
         }
         apiURL = apiURL + APINAME;
         

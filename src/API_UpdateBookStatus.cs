@@ -13,7 +13,7 @@ public static class API_UpdateBookStatus
         string apiURL = GameData.GAME_SERVER_URL;
         if (!apiURL.StartsWith("http://") && !apiURL.StartsWith("https://"))
         {
-            apiURL = "http://" + apiURL;
+            apiURL = "https://" + apiURL;
         }
         apiURL = apiURL + APINAME;
 

@@ -10,9 +10,9 @@ public static class API_UpdateDailyLoginReward
     public static APICall CreateAPICall()
     {
         string baseUrl = GameData.GAME_SERVER_URL;
-        if (baseUrl.StartsWith("http://") == false)
+        if (baseUrl.StartsWith("http://") == false && baseUrl.StartsWith("https://") == false)
         {
-            baseUrl = "http://" + baseUrl;
+            baseUrl = "https://" + baseUrl;
         }
 
         string endpointURL = baseUrl + APINAME;

@@ -13,8 +13,8 @@ public static class API_UpdateDailyReward
         string apiURL = GameData.GAME_SERVER_URL;
         if (!apiURL.StartsWith("http://") && !apiURL.StartsWith("https://"))
         {
-            // Same scheme rule as the other endpoints: no scheme means http.
-            apiURL = "http://" + apiURL;
+            // Same scheme rule as the other endpoints: no scheme means https.
+            apiURL = "https://" + apiURL;
         }
         apiURL = apiURL + APINAME;
         

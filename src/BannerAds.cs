@@ -26,6 +26,11 @@ public class BannerAds : MonoBehaviour
 	{
 		EventCenterExtension.AddObserver(this, EventNames.GamePaused, new Action<object, object>(this.onGamePaused), null);
 		EventCenterExtension.AddObserver(this, EventNames.GameUnpaused, new Action<object, object>(this.onGameUnpaused), null);
+		// A banner here was destroyed in OnDisable; a new one replaces it.
+		if (this.bannerView != null)
+		{
+			this.RequestBanner();
+		}
 	}
 
 	private void OnDisable()

@@ -139,7 +139,7 @@ public class CompleteDialog : Dialog
         //book check
         bool reward = true;
         int bookId = GameData.bookMasterData.book_id;
-        int chapterId = GameData.bookMasterData.chapter_id;
+        int chapterId = GameData.selectedChapterID;
         if (GameData.accountData != null)
         {
             // FindLast takes the latest entry for this book and chapter; any earlier completion

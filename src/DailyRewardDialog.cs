@@ -155,6 +155,7 @@ public class DailyRewardDialog : PopupDialog
                     break;
             }
         }, error => {
+            StartCoroutine(LoadingSceneHandler.showConnectingToServer(false));
             print("postUrlData ==false");
             WarningDialogHandler wdh = GameObject.Find("DialogCanvas/WarningDialog").GetComponent<WarningDialogHandler>();
             wdh.warningDialogOpen(LocalizationManager.instance.GetLocalizedValue("common_warning_title"),

@@ -13,6 +13,12 @@ public class GameData : MonoBehaviour
     public static string GAME_SERVER_URL = "127.0.0.1";
     public static string ASSETBUNDLE_SERVER_URL = "http://127.0.0.1/assetbundle/";
 
+    /// <summary>The game server with https, unless GAME_SERVER_URL names its own scheme.</summary>
+    public static string getGameServerURL()
+    {
+        return GAME_SERVER_URL.StartsWith("http://") || GAME_SERVER_URL.StartsWith("https://") ? GAME_SERVER_URL : "https://" + GAME_SERVER_URL;
+    }
+
     //====================================================================================================
     // Story keys: they must match the keys written in the chapter scripts.
     public const string ACTION_LOAD_ROW_BY_KEY = "ACTION_LOAD_ROW_BY_KEY";

@@ -23,7 +23,7 @@ public class GoogleMobileRewardVideo : MonoBehaviour
 	{
 		if (GoogleMobileRewardVideo.instance == null)
 		{
-			GoogleMobileRewardVideo.instance = new GoogleMobileRewardVideo();
+			new GameObject("GoogleMobileRewardVideo").AddComponent<GoogleMobileRewardVideo>();
 		}
 		return GoogleMobileRewardVideo.instance;
 	}
@@ -142,14 +142,13 @@ public class GoogleMobileRewardVideo : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// Leaving the app through the ad does not end the video; its rewarded and closed events
+	/// still report to the caller.
+	/// </summary>
 	public void HandleRewardBasedVideoLeftApplication(object sender, EventArgs args)
 	{
 		MonoBehaviour.print("HandleRewardBasedVideoLeftApplication event received");
-		if (this.sendCallBack != null)
-		{
-			this.sendCallBack("fail");
-			this.sendCallBack = null;
-		}
 	}
 
 	/// <summary>
@@ -199,14 +198,13 @@ public class GoogleMobileRewardVideo : MonoBehaviour
 		MonoBehaviour.print("HandleAdLoaded event received");
 	}
 
+	/// <summary>
+	/// An interstitial is only shown once loaded, and a show without one reports "fail" at once,
+	/// so a failed load has no caller of its own to tell.
+	/// </summary>
 	public void HandleOnAdFailedToLoad(object sender, AdFailedToLoadEventArgs args)
 	{
 		MonoBehaviour.print("HandleFailedToReceiveAd event received with message: " + args.Message);
-		if (this.sendCallBack != null)
-		{
-			this.sendCallBack("fail");
-			this.sendCallBack = null;
-		}
 	}
 
 	public void HandleOnAdOpened(object sender, EventArgs args)
@@ -226,6 +224,7 @@ public class GoogleMobileRewardVideo : MonoBehaviour
 			this.sendCallBack("done");
 			this.sendCallBack = null;
 		}
+		this.RequestInterstitial();
 	}
 
 	public void HandleOnAdLeavingApplication(object sender, EventArgs args)

@@ -132,6 +132,7 @@ public class HeartRecoverDialog : PopupDialog
                     break;
             }
         }, error => {
+            StartCoroutine(LoadingSceneHandler.showConnectingToServer(false));
             print("postUrlData ==false");
             GameObject.Find("DialogCanvas/WarningDialog").GetComponent<WarningDialogHandler>().warningDialogOpen(
                      LocalizationManager.instance.GetLocalizedValue("common_warning_title"),

@@ -189,6 +189,7 @@ public class LoadingSceneHandler : MonoBehaviour
 
         loadingObj.transform.Find("progressText").gameObject.SetActive(false);
         loadingObj.transform.Find("loadingBarMask/progressbar").gameObject.SetActive(false);
+        yield return op;
         SceneManager.SetActiveScene(SceneManager.GetSceneByName(scene));
 
     }
@@ -278,6 +279,7 @@ public class LoadingSceneHandler : MonoBehaviour
                 yield return new WaitForEndOfFrame();
             }
             op.allowSceneActivation = true;
+            yield return op;
             SceneManager.SetActiveScene(SceneManager.GetSceneByName(scene));
         }
     }

@@ -210,7 +210,7 @@ public class SplashSceneController : MonoBehaviour
         form.AddField("language_code", GameData.GameLanguageCode);
         form.AddField("platform_type", Utils.getDeviceType());
         form.AddField("app_version", Application.version);
-        URLHandler.getInstance().postUrlData("http://" + GameData.GAME_SERVER_URL + "/LoveGame/force_upgrade_api.php", form, delegate (string isDone)
+        URLHandler.getInstance().postUrlData(GameData.getGameServerURL() + "/LoveGame/force_upgrade_api.php", form, delegate (string isDone)
         {
             if (isDone.Length > 0 && !isDone.Contains("error"))
             {
@@ -232,7 +232,7 @@ public class SplashSceneController : MonoBehaviour
                 string[] gav = Application.version.Split(char.Parse("."));
 
                 bool isForceUpgrade = false;
-                for (int idx = 0; idx < 3; idx++)
+                for (int idx = 0; idx < 3 && idx < fuv.Length && idx < gav.Length; idx++)
                 {
                     int fui = int.Parse(fuv[idx]);
                     int gai = int.Parse(gav[idx]);
@@ -288,7 +288,7 @@ public class SplashSceneController : MonoBehaviour
         form.AddField("app_version", Application.version);
         form.AddField("platform_type", Utils.getDeviceType());
         form.AddField("language_code", GameData.GameLanguageCode);
-        URLHandler.getInstance().postUrlData("http://" + GameData.GAME_SERVER_URL + "/LoveGame/get_token_api.php", form, delegate (string isDone)
+        URLHandler.getInstance().postUrlData(GameData.getGameServerURL() + "/LoveGame/get_token_api.php", form, delegate (string isDone)
         {
             if (isDone.Length > 0 && !isDone.Contains("error"))
             {
@@ -343,7 +343,7 @@ public class SplashSceneController : MonoBehaviour
         form.AddField("app_version", Application.version);
         form.AddField("platform_type", Utils.getDeviceType());
         form.AddField("language_code", GameData.GameLanguageCode);
-        URLHandler.getInstance().postUrlData("http://" + GameData.GAME_SERVER_URL + "/LoveGame/get_account_api.php", form, delegate (string isDone)
+        URLHandler.getInstance().postUrlData(GameData.getGameServerURL() + "/LoveGame/get_account_api.php", form, delegate (string isDone)
         {
             if (isDone.Length > 0 && !isDone.Contains("error"))
             {
@@ -464,7 +464,7 @@ public class SplashSceneController : MonoBehaviour
         form.AddField("app_version", Application.version);
         form.AddField("platform_type", Utils.getDeviceType());
         form.AddField("language_code", GameData.GameLanguageCode);
-        URLHandler.getInstance().postUrlData("http://" + GameData.GAME_SERVER_URL + "/LoveGame/game_config_api.php", form, delegate (string isDone)
+        URLHandler.getInstance().postUrlData(GameData.getGameServerURL() + "/LoveGame/game_config_api.php", form, delegate (string isDone)
         {
             if (isDone.Length > 0 && !isDone.Contains("error"))
             {
@@ -495,7 +495,7 @@ public class SplashSceneController : MonoBehaviour
         form.AddField("app_version", Application.version);
         form.AddField("platform_type", Utils.getDeviceType());
         form.AddField("language_code", GameData.GameLanguageCode);
-        URLHandler.getInstance().postUrlData("http://" + GameData.GAME_SERVER_URL + "/LoveGame/get_book_list_api.php", form, delegate (string isDone)
+        URLHandler.getInstance().postUrlData(GameData.getGameServerURL() + "/LoveGame/get_book_list_api.php", form, delegate (string isDone)
         {
             if (isDone.Length > 0 && !isDone.Contains("error"))
             {

@@ -314,22 +314,22 @@ public class VNManager : MonoBehaviour
                         }
                         GameData.getInstance().addUserGemData(rewardAmount);
                         GameData.getInstance().addNewActionToAccountData(APIActionType, APIActionContent, price);
-                        // Status is looked up by bookMasterData.chapter_id, not selectedChapterID;
+                        // Status is looked up by the chapter just played, as the server records it;
                         // FindLast uses the newest entry if duplicates exist.
-                        BookStatusData currentBookStatus = GameData.accountData.bookStatusData.FindLast(x => x.book_id == GameData.bookMasterData.book_id && x.chapter_id == GameData.bookMasterData.chapter_id);
+                        BookStatusData currentBookStatus = GameData.accountData.bookStatusData.FindLast(x => x.book_id == GameData.bookMasterData.book_id && x.chapter_id == chapterID);
                         if(currentBookStatus == null)
                         {
                             currentBookStatus = new BookStatusData();
                             currentBookStatus.book_id = GameData.bookMasterData.book_id;
-                            currentBookStatus.chapter_id = GameData.bookMasterData.chapter_id;
+                            currentBookStatus.chapter_id = chapterID;
                             GameData.accountData.bookStatusData.Add(currentBookStatus);
                         }
                         currentBookStatus.is_completed_chapter = 1;
                         currentBookStatus.complete_count ++;
                         GameData.isCompleteChapter = true;
-                        // Advancing chapter_id after the status update means the record above
-                        // stays with the finished chapter.
-                        GameData.bookMasterData.chapter_id ++;
+                        // The book goes on from the chapter after the finished one; the book dialog
+                        // then skips any later chapter already completed.
+                        GameData.bookMasterData.chapter_id = chapterID + 1;
 
                         int userRatedCount = PlayerPrefs.GetInt(GameData.GAME_DATA_RATED_APP_KEY, 0);
                         // A count of 0 means the user has not rated; that event runs and its
@@ -353,6 +353,7 @@ public class VNManager : MonoBehaviour
             },
             (error) =>
             {
+                StartCoroutine(LoadingSceneHandler.showConnectingToServer(false));
                 isLoading = false;
                 GameObject.Find("DialogCanvas/WarningDialog").GetComponent<WarningDialogHandler>().warningDialogOpen(LocalizationManager.instance.GetLocalizedValue("common_warning_title"), LocalizationManager.instance.GetLocalizedValue("common_warning_disconServer"), delegate{
                     this.CompleteChapter(rewardAmount, extra);

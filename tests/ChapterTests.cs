@@ -283,6 +283,17 @@ namespace Tests
                 // Chapter 2 opens at the row the note's SAVE_ key stored.
                 world.WaitFor(() => world.Scene == "GamePlayScene" && world.Screen.Contains("You found my note? The festival is next week.\""), "chapter 2", 60);
                 Assert.Equal(20, Row);
+
+                // Chapter 2 resumed on the next start and finished: the book goes on to chapter 3.
+                world.Restart();
+                world.WaitFor(() => world.Scene == "GamePlayScene" && world.Screen.Contains("You found my note? The festival is next week.\""), "chapter 2 resumed", 60);
+                GoTo(world, 7);
+                world.TapWhenReady("CompleteCanvas/completeDialog/messageBox/nextButton");
+                world.TapWhenReady("CompleteCanvas/rewardDialog/collectButton");
+                OnShelf(world);
+                Assert.Equal("2", world.Server.Requests.Single(r => r.Field("action_type") == "book_complete").Field("chapter_id"));
+                world.TapWhenReady("Canvas/BookShelf/Content/BookShelfCategory(Clone)/books/bk_1_chp_3");
+                world.WaitFor(() => world.Screen.Contains("chapterNumber  \"Chapter 3 of 3\""), "the book at chapter 3");
             }
         }
 
@@ -308,10 +319,16 @@ namespace Tests
             {
                 Open(world);
                 OpenReward(world);
+                string server = GameData.GAME_SERVER_URL;
+                GameData.GAME_SERVER_URL = "http://127.0.0.1:1";
+                world.TapWhenReady("CompleteCanvas/rewardDialog/collectButton");
+                world.WaitFor(() => world.CanTap("DialogCanvas/WarningDialog/warningDialogOKButton"), "the network warning");
+                Assert.Null(world.Find("LoadingCanvas/loadingObj/loadingImage"));
+                GameData.GAME_SERVER_URL = server;
                 string userId = PlayerPrefs.GetString(GameData.GAME_DATA_USER_ID_KEY);
                 PlayerPrefs.SetString(GameData.GAME_DATA_USER_ID_KEY, "unknown");
-                world.TapWhenReady("CompleteCanvas/rewardDialog/collectButton");
-                world.WaitFor(() => world.Screen.Contains("Could not reach the server"), "the warning");
+                world.Tap("DialogCanvas/WarningDialog/warningDialogOKButton");
+                world.WaitFor(() => world.Server.Requests.Any(r => r.Field("action_type") == "book_complete") && world.CanTap("DialogCanvas/WarningDialog/warningDialogOKButton"), "the warning");
                 Assert.Equal("GamePlayScene", world.Scene);
                 PlayerPrefs.SetString(GameData.GAME_DATA_USER_ID_KEY, userId);
                 world.TapWhenReady("DialogCanvas/WarningDialog/warningDialogOKButton");

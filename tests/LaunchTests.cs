@@ -165,6 +165,21 @@ namespace Tests
         }
 
         [Fact]
+        public void AServerAddressWithoutSchemeIsOnlyAskedOverHttps()
+        {
+            using (World world = new World())
+            {
+                string address = GameData.GAME_SERVER_URL.Substring("http://".Length);
+                GameData.GAME_SERVER_URL = "https://" + address;
+                Assert.Equal("https://" + address + "/LoveGame/update_daily_login_reward_api.php", API_UpdateDailyLoginReward.CreateAPICall().APIURL);
+                GameData.GAME_SERVER_URL = address;
+                world.PassFirstLaunchDialogs();
+                world.WaitFor(() => world.CanTap("DialogCanvas/warningDialogObj(Clone)/warningDialogOKButton"), "the warning");
+                Assert.Empty(world.Server.Requests);
+            }
+        }
+
+        [Fact]
         public void FailedRequestShowsTheWarningWhoseOkRetriesTheSameStep()
         {
             string bookList = null;

@@ -1,6 +1,7 @@
 // Rewards, offers and shop: daily reward, hearts popup, shortage offer, shop purchase, ads and the
 // back-press reaction on the shelf (issue 8).
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -27,7 +28,13 @@ namespace Tests
                 world.Tap(Confirm + "WatchButton");
                 world.WaitFor(() => world.CanTap(Reward + "CollectButton"), "the reward popup");
                 Assert.Equal("x 2", world.Text(Reward + "amountLabel"));
+                string server = GameData.GAME_SERVER_URL;
+                GameData.GAME_SERVER_URL = "http://127.0.0.1:1";
                 world.Tap(Reward + "CollectButton");
+                world.WaitFor(() => world.CanTap("DialogCanvas/WarningDialog/warningDialogOKButton"), "the network warning");
+                Assert.Null(world.Find("LoadingCanvas/loadingObj/loadingImage"));
+                GameData.GAME_SERVER_URL = server;
+                world.Tap("DialogCanvas/WarningDialog/warningDialogOKButton");
                 world.WaitFor(() => world.Text(Bar + "keyText") == "7", "the hearts on the bar");
                 Assert.Equal(7, world.Account.KeyCount);
                 Assert.Equal(2, world.Account.DailyRewardTimes);
@@ -163,6 +170,26 @@ namespace Tests
                 world.TapWhenReady("Canvas/SettingDialog/CloseButton");
                 world.Wait(0.5f);
                 Assert.Contains("[GoogleMobileAds] banner Show", world.Log);
+            }
+        }
+
+        [Fact]
+        public void EachPaidChapterStartShowsAnInterstitial()
+        {
+            string books = "Canvas/BookShelf/Content/BookShelfCategory(Clone)/books/";
+            using (World world = new World(data => File.WriteAllText(Path.Combine(data, "book_list.json"),
+                File.ReadAllText(Path.Combine(data, "book_list.json")).Replace("\"released_chapter\": 0, \"total_chapter\": 2", "\"released_chapter\": 1, \"total_chapter\": 2"))))
+            {
+                world.ReturningPlayerToShelf();
+                world.TapWhenReady(books + "bk_1_chp_1");
+                world.TapWhenReady("Canvas/BookSystemDialog/PlayButton");
+                world.TapWhenReady("GameCanvas/GamePlayCurrencyBar/homeBtn", 60);
+                world.TapWhenReady("DialogCanvas/functionDialogObj(Clone)/functionDialogPositiveButton");
+                world.TapWhenReady(books + "bk_2_chp_1", 60);
+                world.TapWhenReady("Canvas/BookSystemDialog/PlayButton");
+                world.WaitFor(() => world.Server.Requests.Count(r => r.Field("action_type") == "book_start") == 2, "book 2 started");
+                world.Wait(1);
+                Assert.Equal(2, world.Log.Split("[GoogleMobileAds] interstitial Show ca-app").Length - 1);
             }
         }
 

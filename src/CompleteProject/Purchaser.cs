@@ -387,7 +387,7 @@ namespace CompleteProject
             form.AddField("language_code", GameData.GameLanguageCode);
             form.AddField("receipt_data", sendReceiptData);
 
-            URLHandler.getInstance().postUrlData("http://" + GameData.GAME_SERVER_URL + "/LoveGame/send_iap_receipt_api.php", form, (isDone) =>
+            URLHandler.getInstance().postUrlData(GameData.getGameServerURL() + "/LoveGame/send_iap_receipt_api.php", form, (isDone) =>
             {
                 if (isDone.Length > 0 && !isDone.Contains("error"))
                 {

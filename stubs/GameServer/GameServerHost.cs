@@ -54,8 +54,8 @@ namespace GameServer
         }
 
         public int Port { get; private set; }
-        /// <summary>Host and port without a scheme; the game prepends "http://".</summary>
-        public string GameServerUrl => "127.0.0.1:" + Port;
+        /// <summary>With its scheme: the game gives an address without one https, which this stand-in does not speak.</summary>
+        public string GameServerUrl => "http://127.0.0.1:" + Port;
         /// <summary>With the trailing slash; the game appends the bundle name.</summary>
         public string AssetBundleServerUrl => "http://127.0.0.1:" + Port + "/bundles/";
 
