@@ -39,6 +39,7 @@ public class HeartRewardDialogHandler : MonoBehaviour {
         GetComponent<CanvasGroup>().alpha = 0;
         GetComponent<Animator>().Play("New State");
         this.transform.localScale = new Vector2(0, 0);
+        isClaimedReward = false;
     }
 
     public void collectRewardBtn()
@@ -48,12 +49,12 @@ public class HeartRewardDialogHandler : MonoBehaviour {
             return;
         }
         // Set before the connection check so repeated taps cannot request the reward twice; the
-        // check gets collectRewardBtn passed in, and that call returns early while this flag is
-        // still true.
+        // check gets collectRewardBtn passed in as its retry, so the flag is cleared when it fails.
         isClaimedReward = true;
 
         if (!GameObject.Find("DialogCanvas/WarningDialog").GetComponent<WarningDialogHandler>().isConnectingToInternet(collectRewardBtn))
         {
+            isClaimedReward = false;
             return;
         }
         GivesReward();
@@ -84,7 +85,7 @@ public class HeartRewardDialogHandler : MonoBehaviour {
         API_UpdateDailyReward.Call(result => {
             FirebaseAnalytics.LogEvent("get_daily_reward_success");
             API_UpdateDailyReward.Response response = JsonUtility.FromJson<API_UpdateDailyReward.Response>(result);
-            if (response != null)
+            if (response != null && response.result_code == "200")
             {
                 GameData gameData = GameData.getInstance();
 
@@ -98,6 +99,14 @@ public class HeartRewardDialogHandler : MonoBehaviour {
 
                 StartCoroutine(CoShowTweenMotion());
             }
+            else
+            {
+                isClaimedReward = false;
+                GameObject.Find("DialogCanvas/WarningDialog").GetComponent<WarningDialogHandler>().warningDialogOpen(LocalizationManager.instance.GetLocalizedValue("common_warning_title"), LocalizationManager.instance.GetLocalizedValue("common_warning_disconServer"), collectRewardBtn);
+            }
+        }, error => {
+            isClaimedReward = false;
+            GameObject.Find("DialogCanvas/WarningDialog").GetComponent<WarningDialogHandler>().warningDialogOpen(LocalizationManager.instance.GetLocalizedValue("common_warning_title"), LocalizationManager.instance.GetLocalizedValue("common_warning_disconServer"), collectRewardBtn);
         }
         );
        
