@@ -258,34 +258,34 @@ public class SettingDialogHandler : CommonDialogHandler
         form.AddField("token", GameData.myToken);
 
         URLHandler.getInstance().postUrlData( "https://" + GameData.GAME_SERVER_URL + "/LoveGame/update_user_facebook_api.php", form, (isDone) => {
-            // Responses that are empty or contain "error" or "maintenance" are skipped entirely.
-            // Because of this, the token-error and maintenance branches below can only run if
-            // those words arrive in a different form.
+            // Only replies that are not empty and contain neither "error" nor "maintenance" are
+            // parsed; the others keep the default result code and reach the failure branch below.
+            CommonAPI apiResult = new CommonAPI();
             if (isDone.Length > 0 && !isDone.Contains("error") && !isDone.Contains("maintenance")) {
                 Debug.Log("postUrlData ==" + isDone);
-                CommonAPI apiResult = JsonUtility.FromJson<CommonAPI>(isDone);
-                // Only result code "200" together with an active login reloads the game; any other
-                // result clears the stored ID and resets the button to the login state.
-                if (apiResult.result_code.Equals("200") && isLoginFB) {
-                    StartCoroutine (LoadingSceneHandler.StartLoadingScene ("SplashScene"));
+                apiResult = JsonUtility.FromJson<CommonAPI>(isDone);
+            }
+            // Only result code "200" together with an active login reloads the game; any other
+            // result clears the stored ID and resets the button to the login state.
+            if (apiResult.result_code.Equals("200") && isLoginFB) {
+                StartCoroutine (LoadingSceneHandler.StartLoadingScene ("SplashScene"));
+            }
+            else {
+                if (isDone.Contains("token error")) {
+                    GameObject.Find("DialogCanvas/WarningDialog").GetComponent<WarningDialogHandler>().warningDialogOpen(LocalizationManager.instance.GetLocalizedValue("common_tokenError_title"), LocalizationManager.instance.GetLocalizedValue("common_tokenError_msg"), () => {
+                        LoadingSceneHandler.instance.StartCoroutine(LoadingSceneHandler.StartLoadingScene( "SplashScene" ));
+                    });
                 }
-                else {
-                    if (isDone.Contains("token error")) {
-                        GameObject.Find("DialogCanvas/WarningDialog").GetComponent<WarningDialogHandler>().warningDialogOpen(LocalizationManager.instance.GetLocalizedValue("common_tokenError_title"), LocalizationManager.instance.GetLocalizedValue("common_tokenError_msg"), () => {
-                            LoadingSceneHandler.instance.StartCoroutine(LoadingSceneHandler.StartLoadingScene( "SplashScene" ));
-                        });
-                    }
-                    else if (isDone.Contains("maintenance")) {
-                        GameObject.Find("DialogCanvas/WarningDialog").GetComponent<WarningDialogHandler>().warningDialogOpen(LocalizationManager.instance.GetLocalizedValue("common_tokenError_title"), GameData.forceUpgradeData.maintenance_message, () => {
-                            LoadingSceneHandler.instance.StartCoroutine(LoadingSceneHandler.StartLoadingScene( "SplashScene" ));
-                        });
-                    }
-                    StartCoroutine(LoadingSceneHandler.showConnectingToServer(false));
-                    GamePlayerPrefs.saveCustomPlayerData(GameData.GAME_DATA_FACEBOOK_ID_KEY, string.Empty);
-                    GameObject.Find("settingFBButton").GetComponent<Image>().sprite = (Sprite) dialogSpriteSheet[9];
-                    GameObject.Find("settingFBButton").transform.Find("fbStatusText").gameObject.GetComponent<Text>().text = LocalizationManager.instance.GetLocalizedValue("common_setting_fbLoginBtn");
-                    GameObject.Find("logoutIcon").GetComponent<CanvasGroup>().alpha = 0;
+                else if (isDone.Contains("maintenance")) {
+                    GameObject.Find("DialogCanvas/WarningDialog").GetComponent<WarningDialogHandler>().warningDialogOpen(LocalizationManager.instance.GetLocalizedValue("common_tokenError_title"), GameData.forceUpgradeData.maintenance_message, () => {
+                        LoadingSceneHandler.instance.StartCoroutine(LoadingSceneHandler.StartLoadingScene( "SplashScene" ));
+                    });
                 }
+                StartCoroutine(LoadingSceneHandler.showConnectingToServer(false));
+                GamePlayerPrefs.saveCustomPlayerData(GameData.GAME_DATA_FACEBOOK_ID_KEY, string.Empty);
+                GameObject.Find("settingFBButton").GetComponent<Image>().sprite = (Sprite) dialogSpriteSheet[9];
+                GameObject.Find("settingFBButton").transform.Find("fbStatusText").gameObject.GetComponent<Text>().text = LocalizationManager.instance.GetLocalizedValue("common_setting_fbLoginBtn");
+                GameObject.Find("logoutIcon").GetComponent<CanvasGroup>().alpha = 0;
             }
         });
     }
