@@ -228,9 +228,7 @@ public class CommonDialogHandler : MonoBehaviour
 
     public bool AnimatorIsPlaying()
     {
-        // Compares clip length in seconds with normalizedTime in loops, so the result depends on
-        // the clip length as well as on progress.
-        return dialogAnim.GetCurrentAnimatorStateInfo(0).length > dialogAnim.GetCurrentAnimatorStateInfo(0).normalizedTime;
+        return dialogAnim.GetCurrentAnimatorStateInfo(0).normalizedTime < 1;
     }
 
     public bool AnimatorIsFinished()

@@ -398,8 +398,7 @@ public class DialogHandler : MonoBehaviour
 
         public bool AnimatorIsPlaying()
         {
-            return dialogAnim.GetCurrentAnimatorStateInfo(0).length >
-             dialogAnim.GetCurrentAnimatorStateInfo(0).normalizedTime;
+            return dialogAnim.GetCurrentAnimatorStateInfo(0).normalizedTime < 1;
         }
 
         /// <summary>
@@ -551,9 +550,8 @@ public class DialogHandler : MonoBehaviour
             imageDialogObj.transform.Find("imageChoiceConfirmButton/priceBG").gameObject.SetActive(false); //default priceBG = false
             imageDialogObj.transform.Find("imageChoiceConfirmButton/priceText").gameObject.GetComponent<TMP_Text>().text = "";
 
-            // The loop runs over every image choice in the data, while the positions above only
-            // cover up to five; choices beyond the prepared "image_choice_box_" objects have no
-            // box to parent into.
+            // The loop stops at maxImageChoiceCount, the number of prepared "image_choice_box_"
+            // objects; choices beyond it have no box to parent into.
             for (int i = 0; i < ScriptFileController.getInstance().masterData.actionList[ScriptFileController.getInstance().getActionListIndex()].action.dialog[0].image_choice.Count; i++)
             {
                 // Choices whose character object already exists are skipped, so calling this again
@@ -563,6 +561,10 @@ public class DialogHandler : MonoBehaviour
                     int choiceMaxCount = currentDialog.image_choice.Count;
 
                     choiceMaxCount = choiceMaxCount >= GameData.maxImageChoiceCount ? GameData.maxImageChoiceCount : choiceMaxCount;
+                    if (i >= choiceMaxCount)
+                    {
+                        break;
+                    }
 
                     int charID = currentDialog.image_choice[i].choice_obj_id;
 
@@ -800,7 +802,7 @@ public class DialogHandler : MonoBehaviour
             }
             else if (!string.IsNullOrEmpty(necklaceBundleName))
             {
-                imgObj = AssetBundleManager.Instance.GetLoadedBundle(GameData.bookMasterData.bundle_name).LoadAsset(necklaceBundleName) as Sprite;
+                imgObj = AssetBundleManager.Instance.GetLoadedBundle(GameData.bookMasterData.bundle_name).LoadAsset(necklaceBundleName, typeof(Sprite)) as Sprite;
             }
 
             if (imgObj != null)
@@ -819,7 +821,7 @@ public class DialogHandler : MonoBehaviour
             }
             else if (!string.IsNullOrEmpty(headDressBundleName))
             {
-                headDressObjTemp = AssetBundleManager.Instance.GetLoadedBundle(GameData.bookMasterData.bundle_name).LoadAsset(headDressBundleName) as Sprite;
+                headDressObjTemp = AssetBundleManager.Instance.GetLoadedBundle(GameData.bookMasterData.bundle_name).LoadAsset(headDressBundleName, typeof(Sprite)) as Sprite;
             }
 
             if (headDressObjTemp != null)
