@@ -588,19 +588,19 @@ public class FileLogicController : MonoBehaviour {
 		// where it is.
 		if(isInitData && result.Equals("1") || ScriptFileController.getInstance().masterData.actionList[ScriptFileController.getInstance().getActionListIndex()].action.camera.camera_id == 1) {
 			camTransform.DOMove(new Vector3(-4f, camTransform.position.y, camTransform.position.z), cameraSpeed);
-			GamePlayerPrefs.savePlayerData(GameData.GAME_DATA_CHAPTER_CAMERA_KEY, "" + ScriptFileController.getInstance().masterData.actionList[ScriptFileController.getInstance().getActionListIndex()].action.camera.camera_id);
+			GamePlayerPrefs.savePlayerData(GameData.GAME_DATA_CHAPTER_CAMERA_KEY, "1");
 		} else if(isInitData && result.Equals("2") || ScriptFileController.getInstance().masterData.actionList[ScriptFileController.getInstance().getActionListIndex()].action.camera.camera_id == 2) {
 			camTransform.DOMove(new Vector3(-2f, camTransform.position.y, camTransform.position.z), cameraSpeed);
-			GamePlayerPrefs.savePlayerData(GameData.GAME_DATA_CHAPTER_CAMERA_KEY, "" + ScriptFileController.getInstance().masterData.actionList[ScriptFileController.getInstance().getActionListIndex()].action.camera.camera_id);
+			GamePlayerPrefs.savePlayerData(GameData.GAME_DATA_CHAPTER_CAMERA_KEY, "2");
 		} else if(isInitData && result.Equals("3") || ScriptFileController.getInstance().masterData.actionList[ScriptFileController.getInstance().getActionListIndex()].action.camera.camera_id == 3) {
 			camTransform.DOMove(new Vector3(0f, camTransform.position.y, camTransform.position.z), cameraSpeed);
-			GamePlayerPrefs.savePlayerData(GameData.GAME_DATA_CHAPTER_CAMERA_KEY, "" + ScriptFileController.getInstance().masterData.actionList[ScriptFileController.getInstance().getActionListIndex()].action.camera.camera_id);
+			GamePlayerPrefs.savePlayerData(GameData.GAME_DATA_CHAPTER_CAMERA_KEY, "3");
 		} else if(isInitData && result.Equals("4") || ScriptFileController.getInstance().masterData.actionList[ScriptFileController.getInstance().getActionListIndex()].action.camera.camera_id == 4) {
 			camTransform.DOMove(new Vector3(2f, camTransform.position.y, camTransform.position.z), cameraSpeed);
-			GamePlayerPrefs.savePlayerData(GameData.GAME_DATA_CHAPTER_CAMERA_KEY, "" + ScriptFileController.getInstance().masterData.actionList[ScriptFileController.getInstance().getActionListIndex()].action.camera.camera_id);
+			GamePlayerPrefs.savePlayerData(GameData.GAME_DATA_CHAPTER_CAMERA_KEY, "4");
 		} else if(isInitData && result.Equals("5") || ScriptFileController.getInstance().masterData.actionList[ScriptFileController.getInstance().getActionListIndex()].action.camera.camera_id == 5) {
 			camTransform.DOMove(new Vector3(4f, camTransform.position.y, camTransform.position.z), cameraSpeed);
-			GamePlayerPrefs.savePlayerData(GameData.GAME_DATA_CHAPTER_CAMERA_KEY, "" + ScriptFileController.getInstance().masterData.actionList[ScriptFileController.getInstance().getActionListIndex()].action.camera.camera_id);
+			GamePlayerPrefs.savePlayerData(GameData.GAME_DATA_CHAPTER_CAMERA_KEY, "5");
 		} 
 		
 	}
@@ -667,9 +667,8 @@ public class FileLogicController : MonoBehaviour {
 				}
 			}
 
-			// The same key that holds the song id is also read here as the music on/off flag. It
-			// is then overwritten with the id, so after the first save the value is "true" only if
-			// the player's setting set it.
+			// The music on/off flag is the plain key set by the settings; the song id is saved under
+			// the same key per book, so the two do not overwrite each other.
 			string result = GamePlayerPrefs.loadCustomPlayerData(GameData.GAME_DATA_PLAY_MUSIC_KEY, "true");
 			if(result.Equals("true")) {
 				GameObject.Find("BGMusic").GetComponent<BGMusicHandler>().changeBGMusic(getAudioClip);

@@ -609,9 +609,8 @@ public class GamePlayController : MonoBehaviour
 				StartCoroutine (LoadingSceneHandler.StartLoadingScene ("MainScene"));
 			} else {
 				callingAPI = false;
-				// The retry always sends 0 and false, so the first call's reward amount and extra
-				// flag are not passed on.
-				GameObject.Find("DialogCanvas/WarningDialog").GetComponent<WarningDialogHandler>().warningDialogOpen(LocalizationManager.instance.GetLocalizedValue("common_warning_title"), LocalizationManager.instance.GetLocalizedValue("common_warning_disconServer"), delegate {CompleteChapter(0, false);});
+				// The retry sends the same reward amount and extra flag as the first call.
+				GameObject.Find("DialogCanvas/WarningDialog").GetComponent<WarningDialogHandler>().warningDialogOpen(LocalizationManager.instance.GetLocalizedValue("common_warning_title"), LocalizationManager.instance.GetLocalizedValue("common_warning_disconServer"), delegate {CompleteChapter(rewardAmount, extra);});
             }
         });
     }
