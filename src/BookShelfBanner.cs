@@ -63,14 +63,14 @@ public class BookShelfBanner : MonoBehaviour
 				}
 			}));
 		}
-		// Starts over at the first banner; an empty list leaves no banner at index 0.
+		// Starts over at the first banner; an empty list leaves the image blank.
 		bannerIndex = 0;
-		CurrentBannerImage.sprite = banners[bannerIndex].BannerImage;
+		CurrentBannerImage.sprite = banners.Count > 0 ? banners[bannerIndex].BannerImage : null;
 	}
 	public void InvokeBannerAction()
 	{
 		// Each check returns quietly, so a tap before any banner loads does nothing.
-		if (banners == null)
+		if (banners == null || banners.Count == 0)
 			return;
 
 		if (banners[bannerIndex] == null)

@@ -1,6 +1,8 @@
 // The book shelf: shelf, book dialog, play, reset, currency bar, settings, back and pause (issue 7).
 using System;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using GameServer;
 using UnityEngine;
 using Xunit;
@@ -27,6 +29,12 @@ namespace Tests
                 world.Tap("Canvas/BookShelf/Banner/bannerImage");
                 world.WaitFor(() => world.CanTap(Dialog + "CloseButton"), "the book dialog");
                 Assert.Equal("Chapter 1 of 2", world.Text(Dialog + "chapterNumber"));
+            }
+            using (World world = new World(data => File.WriteAllText(Path.Combine(data, "book_list.json"),
+                Regex.Replace(File.ReadAllText(Path.Combine(data, "book_list.json")), "\"banner_list\": \\[[^\\]]*\\]", "\"banner_list\": []"))))
+            {
+                world.ReturningPlayerToShelf();
+                Assert.True(world.CanTap(Book1));
             }
         }
 
