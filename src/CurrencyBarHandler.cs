@@ -76,8 +76,8 @@ public class CurrencyBarHandler : MonoBehaviour
     private void OnDestroy()
     {
         // Clears the static reference so GetInstance logs an error instead of handing back a
-        // destroyed bar.
-        instance = null;
+        // destroyed bar; a newer bar that has taken over stays.
+        if (instance == this) instance = null;
     }
 
     // Start is called before the first frame update

@@ -16,7 +16,6 @@ public abstract class PopupDialog : MonoBehaviour
     protected void OnEnable()
     {
         this.AddObserver(onRequested, EventNames.RequestPopup);
-        this.AddObserver(onBackButtonPressed, EventNames.BackButtonPressed);
     }
 
     protected void OnDisable()
@@ -42,8 +41,8 @@ public abstract class PopupDialog : MonoBehaviour
 
     public virtual void OpenPopup()
     {
-        // Adds the back-button observer again on open; ClosePopup removes it, so back presses
-        // close only a popup that is open.
+        // Adds the back-button observer on open; ClosePopup removes it, so back presses close
+        // only a popup that is open.
         this.AddObserver(onBackButtonPressed, EventNames.BackButtonPressed);
 
         this.RaiseEvent(EventNames.OpenedPopup);

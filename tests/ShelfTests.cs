@@ -201,11 +201,25 @@ namespace Tests
                 world.WaitFor(() => !world.Shows("Canvas/ResetProgressDialog/title"), "the popup to close");
                 Assert.True(world.Shows(Dialog + "chapterNumber"));
 
+                int closedPopups = 0;
+                Action<object, object> countClosed = (sender, e) => closedPopups++;
+                EventCenter.instance.AddObserver(EventNames.ClosedPopup, countClosed);
                 world.Host.Run("back");
                 world.WaitFor(() => !world.Shows(Dialog + "chapterNumber") && !world.Shows("Canvas/PauseBG"), "the dialog to close");
+                EventCenter.instance.RemoveObserver(EventNames.ClosedPopup, countClosed);
+                Assert.Equal(0, closedPopups);
                 world.Wait(0.5f);
                 Assert.Contains(Bar + "homeBtn  [button] sprite=btn_home", world.Screen);
+
+                // A newer bar wakes before the older one goes; the backdrop still reaches the bar in use.
+                GameObject older = world.Find("Canvas/GamePlayCurrencyBar");
+                UnityEngine.Object.Instantiate(older, older.transform.parent).name = older.name;
+                UnityEngine.Object.Destroy(older);
+                world.TapWhenReady(Book1);
+                world.TapWhenReady("Canvas/PauseBG");
+                world.WaitFor(() => !world.Shows(Dialog + "chapterNumber"), "the dialog to close from the backdrop");
             }
         }
+
     }
 }
