@@ -71,6 +71,14 @@ public class WarningDialogHandler : MonoBehaviour
         }
     }
 
+    public void OnNegativeButtonPress()
+    {
+        if (negativeAction != null)
+        {
+            negativeAction();
+        }
+    }
+
     public void closeAnimation()
     {
         // Fades the backdrop of the handler on the object named "WarningDialog", which need not be
@@ -195,7 +203,12 @@ public class WarningDialogHandler : MonoBehaviour
 
         bgImageFadeIn();
 
-        dialogObj.GetComponent<WarningDialogHandler>().updateDialogInfo(titleText, descText);
+        // The dialog stays in the scene, so its buttons are wired once, to its own handler's
+        // OnNegativeButtonPress and OnPositiveButtonPress; each open hands it the callbacks.
+        WarningDialogHandler dialogHandler = dialogObj.GetComponent<WarningDialogHandler>();
+        dialogHandler.negativeAction = negativeBtnAction;
+        dialogHandler.positiveAction = positiveBtnAction;
+        dialogHandler.updateDialogInfo(titleText, descText);
         Animator dialogAnim = dialogObj.GetComponent<Animator>();
         dialogAnim.GetComponent<Animator>().Play("ShowDialog");
 
