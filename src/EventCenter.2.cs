@@ -34,16 +34,15 @@ public class EventCenter
         {
             List<Action<object, object>> handleList = observerHandleList[sender];
 
-            invokingHandles.Add(handleList);
+            bool marked = invokingHandles.Add(handleList);
             for (int i = 0; i < handleList.Count; i++)
             {
                 // A handler that adds or removes observers swaps in a new list; this loop finishes
                 // over the old one.
                 handleList[i](sender, parameter);
             }
-            // Nested raises of the same event reuse this set, so the inner remove can take the
-            // list out of the set while the outer loop still runs.
-            invokingHandles.Remove(handleList);
+            // A nested raise over the same list leaves the mark to the outer loop that set it.
+            if (marked) invokingHandles.Remove(handleList);
         }
 
         // Call all actions
@@ -51,12 +50,12 @@ public class EventCenter
         {
             List<Action<object, object>> handleList = observerHandleList[this];
 
-            invokingHandles.Add(handleList);
+            bool marked = invokingHandles.Add(handleList);
             for (int i = 0; i < handleList.Count; i++)
             {
                 handleList[i](sender, parameter);
             }
-            invokingHandles.Remove(handleList);
+            if (marked) invokingHandles.Remove(handleList);
         }
     }
 
