@@ -1,6 +1,9 @@
 // The book shelf: shelf, book dialog, play, reset, currency bar, settings, back and pause (issue 7).
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using GameServer;
 using UnityEngine;
 using Xunit;
@@ -27,6 +30,12 @@ namespace Tests
                 world.Tap("Canvas/BookShelf/Banner/bannerImage");
                 world.WaitFor(() => world.CanTap(Dialog + "CloseButton"), "the book dialog");
                 Assert.Equal("Chapter 1 of 2", world.Text(Dialog + "chapterNumber"));
+            }
+            using (World world = new World(data => File.WriteAllText(Path.Combine(data, "book_list.json"),
+                Regex.Replace(File.ReadAllText(Path.Combine(data, "book_list.json")), "\"banner_list\": \\[[^\\]]*\\]", "\"banner_list\": []"))))
+            {
+                world.ReturningPlayerToShelf();
+                Assert.True(world.CanTap(Book1));
             }
         }
 
@@ -193,11 +202,62 @@ namespace Tests
                 world.WaitFor(() => !world.Shows("Canvas/ResetProgressDialog/title"), "the popup to close");
                 Assert.True(world.Shows(Dialog + "chapterNumber"));
 
+                int closedPopups = 0;
+                Action<object, object> countClosed = (sender, e) => closedPopups++;
+                EventCenter.instance.AddObserver(EventNames.ClosedPopup, countClosed);
                 world.Host.Run("back");
                 world.WaitFor(() => !world.Shows(Dialog + "chapterNumber") && !world.Shows("Canvas/PauseBG"), "the dialog to close");
+                EventCenter.instance.RemoveObserver(EventNames.ClosedPopup, countClosed);
+                Assert.Equal(0, closedPopups);
                 world.Wait(0.5f);
                 Assert.Contains(Bar + "homeBtn  [button] sprite=btn_home", world.Screen);
+
+                // A newer bar wakes before the older one goes; the backdrop still reaches the bar in use.
+                GameObject older = world.Find("Canvas/GamePlayCurrencyBar");
+                UnityEngine.Object.Instantiate(older, older.transform.parent).name = older.name;
+                UnityEngine.Object.Destroy(older);
+                world.TapWhenReady(Book1);
+                world.TapWhenReady("Canvas/PauseBG");
+                world.WaitFor(() => !world.Shows(Dialog + "chapterNumber"), "the dialog to close from the backdrop");
             }
+        }
+
+        [Fact]
+        public void ResetChapterDialogRunsTheCallbackOfTheButtonPressed()
+        {
+            using (World world = new World())
+            {
+                world.ReturningPlayerToShelf();
+                // The dialog as the scene holds it: its buttons wired to its own handler.
+                GameObject dialog = part("ResetChapterDialog", world.Find("DialogCanvas").transform);
+                dialog.AddComponent<Animator>();
+                WarningDialogHandler handler = dialog.AddComponent<WarningDialogHandler>();
+                Transform box = part("warningMessageBox", dialog.transform).transform;
+                part("titleMessage", box).AddComponent<TMPro.TextMeshProUGUI>();
+                part("descriptionMessage", box).AddComponent<TMPro.TextMeshProUGUI>();
+                GameObject positive = part("functionDialogPositiveButton", dialog.transform);
+                positive.AddComponent<CanvasGroup>();
+                positive.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(handler.OnPositiveButtonPress);
+                part("Text", positive.transform).AddComponent<UnityEngine.UI.Text>();
+                GameObject negative = part("functionDialogNegativeButton", dialog.transform);
+                negative.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(handler.OnNegativeButtonPress);
+                part("Text", negative.transform).AddComponent<UnityEngine.UI.Text>();
+
+                List<string> chosen = new List<string>();
+                world.Find("DialogCanvas/WarningDialog").GetComponent<WarningDialogHandler>().createResetChapterFunctionDialog(
+                    "Replay", "Replay this chapter or the whole book?", () => chosen.Add("book"), () => chosen.Add("chapter"), "Replay book", "Replay chapter");
+                Assert.Equal("Replay chapter", world.Text("DialogCanvas/ResetChapterDialog/functionDialogPositiveButton/Text"));
+                world.Tap("DialogCanvas/ResetChapterDialog/functionDialogPositiveButton");
+                world.Tap("DialogCanvas/ResetChapterDialog/functionDialogNegativeButton");
+                Assert.Equal(new[] { "chapter", "book" }, chosen);
+            }
+        }
+
+        static GameObject part(string name, Transform parent)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            return go;
         }
     }
 }
