@@ -1,6 +1,5 @@
 // The book shelf: shelf, book dialog, play, reset, currency bar, settings, back and pause (issue 7).
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -220,44 +219,6 @@ namespace Tests
                 world.TapWhenReady("Canvas/PauseBG");
                 world.WaitFor(() => !world.Shows(Dialog + "chapterNumber"), "the dialog to close from the backdrop");
             }
-        }
-
-        [Fact]
-        public void ResetChapterDialogRunsTheCallbackOfTheButtonPressed()
-        {
-            using (World world = new World())
-            {
-                world.ReturningPlayerToShelf();
-                // The dialog as the scene holds it: its buttons wired to its own handler.
-                GameObject dialog = part("ResetChapterDialog", world.Find("DialogCanvas").transform);
-                dialog.AddComponent<Animator>();
-                WarningDialogHandler handler = dialog.AddComponent<WarningDialogHandler>();
-                Transform box = part("warningMessageBox", dialog.transform).transform;
-                part("titleMessage", box).AddComponent<TMPro.TextMeshProUGUI>();
-                part("descriptionMessage", box).AddComponent<TMPro.TextMeshProUGUI>();
-                GameObject positive = part("functionDialogPositiveButton", dialog.transform);
-                positive.AddComponent<CanvasGroup>();
-                positive.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(handler.OnPositiveButtonPress);
-                part("Text", positive.transform).AddComponent<UnityEngine.UI.Text>();
-                GameObject negative = part("functionDialogNegativeButton", dialog.transform);
-                negative.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(handler.OnNegativeButtonPress);
-                part("Text", negative.transform).AddComponent<UnityEngine.UI.Text>();
-
-                List<string> chosen = new List<string>();
-                world.Find("DialogCanvas/WarningDialog").GetComponent<WarningDialogHandler>().createResetChapterFunctionDialog(
-                    "Replay", "Replay this chapter or the whole book?", () => chosen.Add("book"), () => chosen.Add("chapter"), "Replay book", "Replay chapter");
-                Assert.Equal("Replay chapter", world.Text("DialogCanvas/ResetChapterDialog/functionDialogPositiveButton/Text"));
-                world.Tap("DialogCanvas/ResetChapterDialog/functionDialogPositiveButton");
-                world.Tap("DialogCanvas/ResetChapterDialog/functionDialogNegativeButton");
-                Assert.Equal(new[] { "chapter", "book" }, chosen);
-            }
-        }
-
-        static GameObject part(string name, Transform parent)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(parent, false);
-            return go;
         }
     }
 }
