@@ -115,8 +115,14 @@ public class CGInteractiveDialog : Dialog {
         }
 
 
-        // With no choices the dialog stays inactive, so a later HideDialog does not animate the
-        // text out.
+        // The text pops in once per action, and a later HideDialog animates it out even when the
+        // action has no choices. A shrink still running from HideDialog is stopped, so it cannot
+        // clear the new text.
+        contentText.transform.DOKill();
+        contentText.transform.localScale = Vector3.zero;
+        contentText.transform.DOScale(Vector3.one, animationDuration).SetEase(Ease.OutBack);
+        IsActive = true;
+
         if (dialogAction.image_choice.Count <= 0) {
             return;
         }
@@ -124,7 +130,19 @@ public class CGInteractiveDialog : Dialog {
         for (int i = 0; i < dialogAction.image_choice.Count; i++) {
             ImageChoice choice = dialogAction.image_choice[i];
 
-            ImageChoiceButton button = null;
+            // The choice is built from the preloaded "image_choice_" prefab; a choice whose prefab is
+            // not loaded is skipped, but its index still takes its layout slot.
+            GameObject prefab = ChapterResourcesLoader.Instance.GetResource(ChapterResourceType.ButtonPrefab, "image_choice_" + choice.choice_obj_id) as GameObject;
+            if (prefab == null) {
+                continue;
+            }
+            GameObject choiceObject = Instantiate<GameObject>(prefab);
+            ImageChoiceButton button = choiceObject.GetComponent<ImageChoiceButton>();
+            if (button == null) {
+                button = choiceObject.AddComponent<ImageChoiceButton>();
+            }
+            choiceObject.SetActive(true);
+            choiceObject.transform.SetParent(transform);
 
             Vector2 position;
             // Preset layouts apply only for 1 to 5 choices without custom positions; a count of 3
@@ -171,12 +189,7 @@ public class CGInteractiveDialog : Dialog {
             button.transform.DOScale(button.OriginalScale, animationDuration).SetDelay(i * animationDuration * 0.5f).SetEase(Ease.OutBack).OnComplete(() => {
                 UIButton.interactable = true;
             });
-            // Restarted on every loop pass, so the text pops in once, from the last pass.
-            contentText.transform.localScale = Vector3.zero;
-            contentText.transform.DOScale(Vector3.one, animationDuration).SetEase(Ease.OutBack);
         }
-
-        IsActive = true;
     }
 
     /// <summary>
@@ -209,13 +222,16 @@ public class CGInteractiveDialog : Dialog {
     }
 
     /// <summary>
-    /// As in the background dialog, but empty or null names are dropped so no resource is requested
-    /// without a name.
+    /// The choices' button prefabs and, as in the background dialog, each background once; empty or
+    /// null names are dropped so no resource is requested without a name.
     /// </summary>
     public override List<ChapterResource> GetRequiredResource(List<ActionList> dialogs) {
         List<ChapterResource> resourceList = new List<ChapterResource>();
         List<string> uniqueBackground = new List<string>();
         for (int i = 0; i < dialogs.Count; i++) {
+            foreach (ImageChoice choice in dialogs[i].action.dialog[0].image_choice) {
+                resourceList.Add(new ChapterResource(ChapterResourceType.ButtonPrefab, "image_choice_" + choice.choice_obj_id));
+            }
             string bgName = dialogs[i].action.background.bg_image;
             if (uniqueBackground.Contains(bgName)) {
                 continue;

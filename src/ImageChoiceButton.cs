@@ -16,14 +16,16 @@ public class ImageChoiceButton : ChoiceButton {
 
 
     /// <summary>
-    /// The scale present on enable becomes the rest scale, so the object must already be at full
-    /// size when it is enabled.
+    /// The scale present on the first enable becomes the rest scale, unless one is already set, so
+    /// the object must be at full size then; a later enable grows it back to that rest scale.
     /// </summary>
     private void OnEnable() {
         // Cached once; images added later are not tinted by the highlight methods.
         childrenImages = transform.GetComponentsInChildren<Image>();
 
-        OriginalScale = transform.localScale;
+        if (OriginalScale == Vector3.zero) {
+            OriginalScale = transform.localScale;
+        }
         transform.localScale = Vector3.zero;
         transform.DOScale(OriginalScale, animationDuration);
     }

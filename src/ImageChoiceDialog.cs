@@ -86,8 +86,10 @@ public class ImageChoiceDialog : Dialog {
         }
         
         // The background fades in only on first show. Later actions swap the choices over the
-        // background already showing.
+        // background already showing. A fade-out still running from HideDialog is stopped, so it
+        // cannot switch the background off again.
         if (IsActive == false) {
+            dialogBackground.DOKill();
             dialogBackground.gameObject.SetActive(true);
             dialogBackground.alpha = 0;
             dialogBackground.DOFade(1, animationDuration);
@@ -121,8 +123,14 @@ public class ImageChoiceDialog : Dialog {
                 });
         }
 
-        // The old choices are already cleared, so an action with no choices shows only the text,
-        // and IsActive keeps its previous value.
+        // The text pops in once per action, with or without choices; a shrink still running from
+        // HideDialog is stopped, so it cannot clear the new text.
+        this.contentText.transform.DOKill();
+        this.contentText.transform.localScale = Vector3.zero;
+        this.contentText.transform.DOScale(Vector3.one, animationDuration).SetEase(Ease.OutExpo);
+        this.IsActive = true;
+
+        // The old choices are already cleared, so an action with no choices shows only the text.
         if (dialogAction.image_choice.Count <= 0) {
             return;
         }
@@ -195,13 +203,7 @@ public class ImageChoiceDialog : Dialog {
                 .SetEase(Ease.OutExpo).OnComplete(()=> {
                     UIButton.interactable = true;
                 });
-            
-            // This runs once per choice, so every new button restarts the text's pop-in from zero.
-            this.contentText.transform.localScale = Vector3.zero;
-            this.contentText.transform.DOScale(Vector3.one, animationDuration).SetEase(Ease.OutExpo);
         }
-        
-        this.IsActive = true;
     }
 
     /// <summary>
