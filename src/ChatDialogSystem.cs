@@ -68,6 +68,8 @@ public class ChatDialogSystem : Dialog
 
     public override void HideDialog()
     {
+        if (autoNextLineCoroutine != null)
+            StopCoroutine(autoNextLineCoroutine);
         hideUnusedElement();
         DisableTap();
         currentDialogAction = null;
@@ -83,6 +85,10 @@ public class ChatDialogSystem : Dialog
             if (previewDialog != null && previewDialog != this && !(previewDialog is ChatDialog))
                 DialogController.Instance.PreviousDialog.HideDialog();
         }
+
+        // A timed line left by a choice stops its timer, so it cannot advance the story again.
+        if (autoNextLineCoroutine != null)
+            StopCoroutine(autoNextLineCoroutine);
 
         currentDialogAction = dialogAction;
 
@@ -290,7 +296,7 @@ public class ChatDialogSystem : Dialog
                 messageboxTransform = messageBox.transform;
 
                 messageBox.Show(dialogContent, dialogTitile, ()=>{
-                    if (currentDialogAction.text_choice.Count <= 0)
+                    if (currentDialogAction != null && currentDialogAction.text_choice.Count <= 0)
                         EnableTap(0.5f);
                 });
 
@@ -319,25 +325,27 @@ public class ChatDialogSystem : Dialog
             float[] choiceRanges = new float[currentDialogAction.text_choice.Count + 1];
 
             // choiceRanges[i+1] is the running total up to and including choice i. A negative
-            // percentage marks a choice that doesn't show a percentage. It adds nothing to the
-            // total, so its slot repeats the previous value.
+            // percentage marks a choice that doesn't show a percentage. It, and a weight of 0, adds
+            // nothing to the total, so its slot repeats the previous value. A noisy weight never
+            // drops below 0.
             choiceRanges[0] = 0f;
 
             for (int i = 0; i < currentDialogAction.text_choice.Count; i ++)
             {
                 TextChoice choice = currentDialogAction.text_choice[i];
 
-                if (choice.percentage >= 0f)
-                    choiceRanges[i + 1] = choiceRanges[i] + choice.percentage + Random.Range(-2f, 2f);
+                if (choice.percentage > 0f)
+                    choiceRanges[i + 1] = choiceRanges[i] + System.Math.Max(0f, choice.percentage + Random.Range(-2f, 2f));
                 else
                     choiceRanges[i + 1] = choiceRanges[i];
             }
 
-            // The vote percentages are turned into running totals. Each one gets up to ±2 of
-            // random jitter, so the totals rarely end exactly at 100. If they don't, every running
+            // The vote percentages are turned into running totals. Each positive one gets up to ±2
+            // of random jitter, so the totals rarely end exactly at 100. If they don't, every running
             // total is scaled down by its share of the overshoot and rounded to one decimal place.
-            // Example: with 50 and 52, the totals are 50 and 102, and they become 49 and 100.
-            if(choiceRanges[currentDialogAction.text_choice.Count] != 100f)
+            // Example: with 50 and 52, the totals are 50 and 102, and they become 49 and 100. A
+            // total of 0 is left as it is, so every share shows 0.
+            if(choiceRanges[currentDialogAction.text_choice.Count] > 0f && choiceRanges[currentDialogAction.text_choice.Count] != 100f)
             {
                 float currentMax = choiceRanges[currentDialogAction.text_choice.Count];
                 float dif = currentMax - 100f;
@@ -385,7 +393,10 @@ public class ChatDialogSystem : Dialog
                             .OnComplete (() => {
 
                                 DOVirtual.DelayedCall(longestdelay - delay, () => {
-                                    
+
+                                    // A button hidden meanwhile (the dialog moved on) stays off.
+                                    if (!onScreenChoiceButton.Contains(button))
+                                        return;
                                     UIButton.interactable = true;
 
                                     // setup timer
@@ -419,8 +430,8 @@ public class ChatDialogSystem : Dialog
 
         #endregion
 
-        // If the line has a timer, it advances by itself. A tap cancels this coroutine through
-        // OnClick.
+        // If the line has a timer, it advances by itself. A tap (through OnClick), the next line
+        // or hiding the dialog cancels this coroutine.
         if (currentDialogAction.timer > 0)
             autoNextLineCoroutine = StartCoroutine(autoNextLine(currentDialogAction.timer));
     }

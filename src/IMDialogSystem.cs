@@ -47,6 +47,7 @@ public class IMDialogSystem : Dialog
 
     public override void HideDialog()
     {
+        if (autoNextLineCoroutine != null) StopCoroutine(autoNextLineCoroutine);
         hideButtons();
         hideMessages();
 
@@ -65,6 +66,9 @@ public class IMDialogSystem : Dialog
         {
             return;
         }
+
+        // A timed line left by a choice stops its timer, so it cannot advance the story again.
+        if (autoNextLineCoroutine != null) StopCoroutine(autoNextLineCoroutine);
 
         if (DialogController.Instance != null) {   
             var previousDialog = DialogController.Instance.PreviousDialog;      
@@ -146,26 +150,25 @@ public class IMDialogSystem : Dialog
         {
 
             // Cumulative bounds: entry i+1 is the running total of weights up to choice i, with up
-            // to ±2 random noise on each.
+            // to ±2 random noise on each positive weight; a noisy weight never drops below 0.
             float[] percentageOfProbality = new float[currentDialogAction.text_choice.Count + 1];
             percentageOfProbality [0] = 0;
             for (int i = 0; i < currentDialogAction.text_choice.Count; i++)
             {
                 TextChoice choice = currentDialogAction.text_choice[i];
-                if (choice.percentage >= 0)
-                    percentageOfProbality [i + 1] = percentageOfProbality [i] + choice.percentage + UnityEngine.Random.Range(-2f, 2f);
+                if (choice.percentage > 0)
+                    percentageOfProbality [i + 1] = percentageOfProbality [i] + Math.Max(0f, choice.percentage + UnityEngine.Random.Range(-2f, 2f));
                 else
                     percentageOfProbality [i + 1] = percentageOfProbality [i];
             }
             // Scales the totals so the last bound is 100. Example: weights 30 and 50 give totals
-            // 30 and 80, and scaling makes them 37.5 and 100, rounded to one decimal.
-            if (percentageOfProbality[currentDialogAction.text_choice.Count] != 100) {
+            // 30 and 80, and scaling makes them 37.5 and 100, rounded to one decimal. A total of 0
+            // is left as it is, so every share shows 0.
+            if (percentageOfProbality[currentDialogAction.text_choice.Count] > 0 && percentageOfProbality[currentDialogAction.text_choice.Count] != 100) {
                 float range = percentageOfProbality[currentDialogAction.text_choice.Count];
                 float diff = range - 100;
                 for (int i = 0; i < currentDialogAction.text_choice.Count; i++)
                 {
-                    // If every choice is unweighted the range is 0; the division then gives NaN
-                    // and the check above is still true.
                     percentageOfProbality [i + 1] = percentageOfProbality [i + 1] - diff * percentageOfProbality [i + 1] / (range);
                     percentageOfProbality [i + 1] = (float) Math.Round(percentageOfProbality [i + 1] , 1);
                 }
@@ -205,6 +208,8 @@ public class IMDialogSystem : Dialog
                     // enable choice button after full delay
                     DOVirtual.DelayedCall(longestdelay - delay, () =>
                     {
+                        // A button hidden meanwhile (the dialog moved on) stays off.
+                        if (!onScreenChoiceButton.Contains(button)) return;
                         UIButton.interactable = true;
                         if (choice.timer > 0)
                         {
@@ -239,7 +244,8 @@ public class IMDialogSystem : Dialog
 
         if (currentDialogAction.timer > 0)
         {
-            // The line advances by itself after the timer; a tap stops this coroutine in OnClick.
+            // The line advances by itself after the timer; a tap, the next line or hiding the
+            // dialog stops this coroutine.
             autoNextLineCoroutine = StartCoroutine(autoNextLine(currentDialogAction.timer));
         }
     }
