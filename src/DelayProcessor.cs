@@ -11,11 +11,10 @@ public class DelayProcessor : TextProcessor
     {
         float delayTime = defaultTime;
         
-        // A non-string arg throws on the cast. An unparseable arg leaves delayTime at 0, not
-        // defaultTime.
-        if (!string.IsNullOrEmpty((string) arg))
+        // A non-string arg throws on the cast. An unparseable arg keeps defaultTime.
+        if (!string.IsNullOrEmpty((string) arg) && !float.TryParse((string) arg, out delayTime))
         {
-            float.TryParse((string) arg, out delayTime);
+            delayTime = defaultTime;
         }
 
         yield return new WaitForSeconds(delayTime);

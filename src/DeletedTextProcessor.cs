@@ -22,11 +22,11 @@ public class DeletedTextProcessor : TextProcessor
             string[] speedArg = ((string)arg).Split(',');
 
             // Speeds are overridden only by two comma-separated values, for example "20,40". An
-            // unparseable part becomes 0.
+            // unparseable, zero or negative part keeps its default.
             if (speedArg != null && speedArg.Length >= 2)
             {
-                float.TryParse(speedArg[0], out showSpeed);
-                float.TryParse(speedArg[1], out deleteSpeed);
+                if (!float.TryParse(speedArg[0], out showSpeed) || showSpeed <= 0) showSpeed = defaultShowSheed;
+                if (!float.TryParse(speedArg[1], out deleteSpeed) || deleteSpeed <= 0) deleteSpeed = defaultDeleteSpeed;
             }
         }
 
@@ -47,9 +47,9 @@ public class DeletedTextProcessor : TextProcessor
         while (showingCharacterCount < totalCharacterCount)
         {
             textLabel.maxVisibleCharacters = (int)showingCharacterCount;
-            // showSpeed must be positive for this loop to end. At 20 per second and 60 fps, 30
-            // characters take about 1.5 s.
-            showingCharacterCount += Time.deltaTime * showSpeed;
+            // At 20 per second and 60 fps, 30 characters take about 1.5 s. A default speed left at
+            // 0 shows the rest at once, as the loop below then deletes it at once.
+            showingCharacterCount += showSpeed > 0 ? Time.deltaTime * showSpeed : totalCharacterCount;
             if (showingCharacterCount<0)
             {
                 showingCharacterCount = 0;
@@ -59,7 +59,7 @@ public class DeletedTextProcessor : TextProcessor
         while (showingCharacterCount > originalCharacterCount)
         {
             textLabel.maxVisibleCharacters = (int)showingCharacterCount;
-            showingCharacterCount -= Time.deltaTime * deleteSpeed;
+            showingCharacterCount -= deleteSpeed > 0 ? Time.deltaTime * deleteSpeed : showingCharacterCount;
             if (showingCharacterCount<originalCharacterCount)
             {
                 showingCharacterCount = originalCharacterCount;

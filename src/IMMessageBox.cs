@@ -54,6 +54,7 @@ public class IMMessageBox : MessageBox
 
     public override void Hide()
     {
+        titleText.HideText();
         contentText.HideText();
         background.HideBox();
     }

@@ -139,7 +139,7 @@ public class MessageBoxText : MonoBehaviour
 
                 // A trailing slash makes the tag self-closing; it adds a zero-length segment so
                 // the processor still runs once.
-                if(tagContent[tagContent.Length - 1].Equals('/') || tagContent[tagContent.Length - 1].Equals('\\'))
+                if(tagContent.Length > 0 && (tagContent[tagContent.Length - 1].Equals('/') || tagContent[tagContent.Length - 1].Equals('\\')))
                 {
                     autoExit = true;
                     tagContent = tagContent.Remove(tagContent.Length - 1, 1);

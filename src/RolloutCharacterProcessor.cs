@@ -10,14 +10,14 @@ public class RolloutCharacterProcessor : TextProcessor
     public float defaultSpeed;
     /// <summary>
     /// Appends content and reveals it at speed characters per second, starting after the existing
-    /// text. An unparseable arg gives speed 0.
+    /// text. An unparseable, zero or negative arg keeps the default speed.
     /// </summary>
     public override IEnumerator doProcessText(TMP_Text textLabel, string content, object arg = null)
     {
         float speed = defaultSpeed;
-        if (!string.IsNullOrEmpty((string) arg))
+        if (!string.IsNullOrEmpty((string) arg) && (!float.TryParse((string) arg, out speed) || speed <= 0))
         {
-            float.TryParse((string) arg, out speed);
+            speed = defaultSpeed;
         }
 
         textLabel.ForceMeshUpdate();
@@ -33,9 +33,9 @@ public class RolloutCharacterProcessor : TextProcessor
         while (showingCharacterCount < totalCharacterCount)
         {
             textLabel.maxVisibleCharacters = (int) showingCharacterCount;
-            // speed must be positive for the loop to end. At 30 per second and 60 fps, 15
-            // characters take 0.5 s.
-            showingCharacterCount += Time.deltaTime * speed;
+            // At 30 per second and 60 fps, 15 characters take 0.5 s. A default speed left at 0
+            // shows the rest at once.
+            showingCharacterCount += speed > 0 ? Time.deltaTime * speed : totalCharacterCount;
             if (showingCharacterCount < 0)
             {
                 showingCharacterCount = 0;

@@ -25,9 +25,8 @@ public class TextChoiceButton : ChoiceButton
             // unchanged.
             if (percentageText != null && value >= 0f)
             {
-                // The "##.#" format leaves out leading zeros, so 0.4 shows as ".4%" and 0 shows as
-                // "%".
-                percentageText.text = value.ToString("##.#") + "%";
+                // One decimal at most, with a leading zero: 0.4 shows as "0.4%" and 0 as "0%".
+                percentageText.text = value.ToString("0.#") + "%";
             }
         }
     }
