@@ -111,7 +111,7 @@ public class DialogController : MonoBehaviour
 
     public int TotalActionCount
     {
-        get { return chapterScript != null ? chapterScript.Script.actionList.Count : 0; }
+        get { return chapterScript != null && chapterScript.Script != null ? chapterScript.Script.actionList.Count : 0; }
     }
 
     public int GetCurrectDesID()
@@ -341,7 +341,7 @@ public class DialogController : MonoBehaviour
     private void loadBackgroundImage(BackgroundActionType background)
     {
         string bgimgname = background.bg_image;
-        if (!bgimgname.Equals("bg_image") && !string.IsNullOrEmpty(bgimgname)) {
+        if (!string.IsNullOrEmpty(bgimgname) && !bgimgname.Equals("bg_image")) {
             Sprite bgimg = ChapterResourcesLoader.Instance.GetResource(ChapterResourceType.BackgroundImage, bgimgname) as Sprite;
             if (bgimg != null) {
                 BackgroundImage.sprite = bgimg;

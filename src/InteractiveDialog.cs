@@ -47,7 +47,9 @@ public class InteractiveDialog : Dialog
                 }
             }
         }
-        if (Input.GetMouseButtonDown(0))
+        // A touch device also reports each tap as a mouse click, so the mouse is read only when
+        // there is no touch; otherwise one tap would click the marker twice.
+        else if (Input.GetMouseButtonDown(0))
         {
             Vector3 wp = Camera.main.ScreenToWorldPoint(Input.mousePosition);
             RaycastHit2D hit = Physics2D.Raycast(wp, Vector2.zero);

@@ -46,6 +46,9 @@ public class RelationshipDialog : Dialog {
             DialogController.Instance.ActiveDialog = DialogController.Instance.PreviousDialog;
         }
 
+        // A slide still running (the last notice hiding, or sliding out for another) is stopped, so
+        // its completion cannot hide this notice or show an older one over it.
+        MessageBoxRect.transform.DOKill();
         if (IsActive == false)
         {
             showDialog(dialogAction.content);

@@ -62,6 +62,8 @@ public class TextfieldDialog : Dialog
         {
             // The key is reset on every opening, so any value set in the Inspector is replaced.
             saveKey = GameData.GET_PLAYER_NAME_KEY;
+            // A shrink still running from HideDialog is stopped, so it cannot close the box again.
+            messageBoxRect.DOKill();
             messageBoxRect.gameObject.SetActive(true);
             messageBoxRect.transform.localScale = Vector3.zero;
             messageBoxRect.transform.DOScale(Vector3.one, animationDuration).SetEase(Ease.OutCubic);

@@ -29,8 +29,9 @@ public class TouchParticle : MonoBehaviour {
         particleSystem.Emit(EmitAmount);
       }
     }
-
-    if (Input.GetMouseButtonDown(0)) {
+    // A touch device also reports each tap as a mouse press, so the mouse is read only when there
+    // is no touch; otherwise one tap would emit twice.
+    else if (Input.GetMouseButtonDown(0)) {
       Vector3 pos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
       pos.z = 0;
       transform.position = pos;
