@@ -1,7 +1,9 @@
 // Reading a chapter (issue 9) and ending one (issue 10), played through the example's
 // GamePlayScene over book 1's bundle: a first launch opens chapter 1 at its first row; a test
 // then moves to the row it needs the way ScriptSkipper does (DialogController.GoToActionByID).
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using Example;
 using GameServer;
 using UnityEngine;
@@ -55,7 +57,11 @@ namespace Tests
         [Fact]
         public void LinesShowTheirSpeakerAndAdvanceOnTapOrTimer()
         {
-            using (World world = new World())
+            // Rows 10 and 15 get a timer of their own, and the narration a typing speed of 0 for a word.
+            using (World world = new World(ChapterOne(
+                "\"Want me to show you around?\"", "\"Want me to show you around?\", \"timer\": 3",
+                "\"Anyone cute there?\"", "\"Anyone cute there?\", \"timer\": 3",
+                "\"My phone buzzes.\"", "\"My <type=0>phone</> buzzes.\"")))
             {
                 Open(world);
                 GoTo(world, 9);
@@ -77,13 +83,27 @@ namespace Tests
                 world.WaitFor(() => world.Screen.Contains("\"Anyone cute there?\""), "Mia's second message");
                 Assert.Equal(2, world.Find(Panel + "IMDialogSystem").GetComponentsInChildren<IMMessageBox>().Length);
                 Assert.Single(world.Screen.Split('\n'), l => l.EndsWith("titleText  \"Mia\""));
+                world.Find(Panel + "IMDialogSystem/IMMessageBox(Clone)").GetComponent<IMMessageBox>().Hide();
+                Assert.DoesNotContain(world.Screen.Split('\n'), l => l.EndsWith("titleText  \"Mia\""));
+
+                // A timed line left by a choice, or hidden (row 10 by the narration above), does not
+                // move the story on later.
+                Press(world, WaitForChoice(world, "Maybe..."));
+                world.Wait(4);
+                Assert.Equal(16, Row);
+                GoTo(world, 10);
+                Press(world, WaitForChoice(world, "Thanks, I'll manage."));
+                world.Wait(4);
+                Assert.Equal(12, Row);
             }
         }
 
         [Fact]
         public void TextChoiceShowsSharesStoresItsRowAndGoesOn()
         {
-            using (World world = new World())
+            using (World world = new World(ChapterOne(
+                "\"Maybe...\",", "\"Maybe...\", \"percentage\": 0,",
+                "\"gem\": 10,", "\"gem\": 10, \"percentage\": 0,")))
             {
                 Open(world);
                 GoTo(world, 18);
@@ -100,6 +120,9 @@ namespace Tests
                 GoTo(world, 18);
                 world.WaitFor(() => world.Screen.Contains("\"You found the classroom on your own? Impressive.\""), "the stored row");
                 Assert.Equal(20, Row);
+                // Weights of 0 give shares of 0.
+                GoTo(world, 15);
+                Assert.Equal((0f, 0f), (WaitForChoice(world, "Maybe...").Percentage, WaitForChoice(world, "Send her a photo of Ethan").Percentage));
             }
         }
 
@@ -121,7 +144,7 @@ namespace Tests
         [Fact]
         public void ImageChoicePreviewsEachLookAndThePlayerWearsTheChosenOne()
         {
-            using (World world = new World())
+            using (World world = new World(ChapterOne("{ \"des_id\": 4,", "{ \"des_id\": 31, \"next_des_id\": 4, \"action\": { \"dialog\": [{ \"type_id\": 4, \"content\": \"Ready?\" }] } },\n{ \"des_id\": 4,")))
             {
                 Open(world);
                 GoTo(world, 3);
@@ -131,10 +154,33 @@ namespace Tests
                 Assert.Equal("hair_2", Sprite(world, second + "/characterGroup/hairFrontLayout/hair"));
                 Assert.Equal("outfit_1", Sprite(world, second + "/characterGroup/outfitMask/body"));
                 world.TapWhenReady(second);
+                // Switched off and on while enlarged, the choice grows back to its rest scale.
+                world.Wait(0.5f);
+                GameObject chosen = world.Find(second);
+                chosen.SetActive(false);
+                chosen.SetActive(true);
+                world.Wait(0.5f);
+                Assert.True(chosen.transform.localScale == new Vector3(0.7f, 0.7f, 1f), "rest scale " + chosen.transform.localScale);
                 world.TapWhenReady(Panel + "ImageChoiceDialog/submitButton");
                 world.WaitFor(() => Row == 4 && world.Shows(Panel + "ChatDialogSystem/myChar_1(Clone)"), "the player's line");
                 Assert.Equal("hair_2", Sprite(world, Panel + "ChatDialogSystem/myChar_1(Clone)/characterGroup/hairFrontLayout/hair"));
                 Assert.Equal("hair_2_back", Sprite(world, Panel + "ChatDialogSystem/myChar_1(Clone)/characterGroup/hairBackLayer/hair"));
+
+                // A question without choices, shown after the dialog has hidden, shows its text;
+                // shown again while the dialog still hides, it keeps text and backdrop; the next
+                // line hides both.
+                world.Wait(1);
+                GoTo(world, 31);
+                world.WaitFor(() => world.Screen.Contains("ImageChoiceDialog/contentText  \"Ready?\""), "the question");
+                GoTo(world, 26);
+                GoTo(world, 31);
+                world.Wait(1);
+                Assert.Contains("ImageChoiceDialog/contentText  \"Ready?\"", world.Screen);
+                Assert.NotNull(world.Find(Panel + "ImageChoiceDialog/dialogBackground"));
+                GoTo(world, 26);
+                world.Wait(1);
+                Assert.Null(world.Find(Panel + "ImageChoiceDialog/dialogBackground"));
+                Assert.DoesNotContain("Ready?", world.Screen);
             }
         }
 
@@ -254,6 +300,45 @@ namespace Tests
                 world.Wait(6.5f);
                 Assert.Null(world.Find(Panel + "RelationshipDialog/banner"));
                 Assert.Equal(26, Row);
+                // A notice that comes while the last one slides away stays up.
+                GoTo(world, 25);
+                world.Wait(6.1f);
+                GoTo(world, 25);
+                world.Wait(1);
+                Assert.NotNull(world.Find(Panel + "RelationshipDialog/banner"));
+            }
+        }
+
+        [Fact]
+        public void CGDialogLaysOutItsImageChoicesAndOneLeadsToItsRow()
+        {
+            using (World world = new World())
+            {
+                Open(world);
+                // The scene plays CG rows through InteractiveDialog, so this dialog is set up beside
+                // it (its text a copy of the image-choice dialog's) and given a row the way
+                // DialogController would.
+                CGInteractiveDialog cg = new GameObject("CGInteractiveDialog").AddComponent<CGInteractiveDialog>();
+                cg.RespondingDialogType = Utils.DIALOG_TYPE.CG_INTERACTIVE;
+                cg.transform.SetParent(world.Find("GameCanvas/DialogPanel").transform, false);
+                MessageBoxText text = Object.Instantiate(world.Find(Panel + "ImageChoiceDialog/contentText").GetComponent<MessageBoxText>(), cg.transform);
+                text.name = "contentText";
+                typeof(CGInteractiveDialog).GetField("contentText", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(cg, text);
+                ChapterScript script = new ChapterScript { Script = JsonUtility.FromJson<MasterData>("{ \"actionList\": [{ \"des_id\": 27, \"action\": { \"dialog\": [{ \"type_id\": 10, \"content\": \"A gift?\", \"image_choice\": [" +
+                    "{ \"choice_id\": 1, \"choice_obj_id\": 1, \"choice_next_desc_id\": 28 }, { \"choice_id\": 2, \"choice_obj_id\": 2, \"choice_next_desc_id\": 29 } ] }] } }] }") };
+                ChapterResourcesLoader.Instance.DialogObjects.Insert(0, cg);
+                ChapterResourcesLoader.Instance.LoadRequiredResources(script);
+                EngineHost.Step();
+                DialogController.Instance.PreviousDialog = DialogController.Instance.ActiveDialog;
+                DialogController.Instance.ActiveDialog = cg;
+                cg.DoDialogAction(script.Script.actionList[0].action.dialog[0]);
+                string second = Panel + "CGInteractiveDialog/image_choice_2(Clone)(Clone)";
+                world.WaitFor(() => world.CanTap(second) && world.Screen.Contains("CGInteractiveDialog/contentText  \"A gift?\""), "the choices");
+                Assert.True(world.CanTap(Panel + "CGInteractiveDialog/image_choice_1(Clone)(Clone)"));
+                world.Tap(second);
+                world.WaitFor(() => world.Screen.Contains("\"A flower... is it from Ethan?\""), "the choice's row");
+                Assert.Equal(29, Row);
+                world.WaitFor(() => !world.Screen.Contains("CGInteractiveDialog"), "the CG dialog to go");
             }
         }
 
@@ -413,6 +498,19 @@ namespace Tests
         // ---- helpers ----------------------------------------------------------------------------
 
         static int Row => DialogController.Instance.GetCurrectDesID();
+
+        /// <summary>Edits chapter 1's script in the copied data: each pair replaces a piece of its text.</summary>
+        static System.Action<string> ChapterOne(params string[] replacements) => data =>
+        {
+            string path = Path.Combine(data, "bundles/book_1.en/Chapter 1.json");
+            string script = File.ReadAllText(path);
+            for (int i = 0; i < replacements.Length; i += 2)
+            {
+                Assert.Contains(replacements[i], script);
+                script = script.Replace(replacements[i], replacements[i + 1]);
+            }
+            File.WriteAllText(path, script);
+        };
 
         static float Cutoff => DialogController.Instance.Effect.TransitionMaterial.GetFloat("_Cutoff");
 
