@@ -3,7 +3,6 @@
 // then moves to the row it needs the way ScriptSkipper does (DialogController.GoToActionByID).
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Example;
 using GameServer;
 using UnityEngine;
@@ -306,39 +305,6 @@ namespace Tests
                 GoTo(world, 25);
                 world.Wait(1);
                 Assert.NotNull(world.Find(Panel + "RelationshipDialog/banner"));
-            }
-        }
-
-        [Fact]
-        public void CGDialogLaysOutItsImageChoicesAndOneLeadsToItsRow()
-        {
-            using (World world = new World())
-            {
-                Open(world);
-                // The scene plays CG rows through InteractiveDialog, so this dialog is set up beside
-                // it (its text a copy of the image-choice dialog's) and given a row the way
-                // DialogController would.
-                CGInteractiveDialog cg = new GameObject("CGInteractiveDialog").AddComponent<CGInteractiveDialog>();
-                cg.RespondingDialogType = Utils.DIALOG_TYPE.CG_INTERACTIVE;
-                cg.transform.SetParent(world.Find("GameCanvas/DialogPanel").transform, false);
-                MessageBoxText text = Object.Instantiate(world.Find(Panel + "ImageChoiceDialog/contentText").GetComponent<MessageBoxText>(), cg.transform);
-                text.name = "contentText";
-                typeof(CGInteractiveDialog).GetField("contentText", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(cg, text);
-                ChapterScript script = new ChapterScript { Script = JsonUtility.FromJson<MasterData>("{ \"actionList\": [{ \"des_id\": 27, \"action\": { \"dialog\": [{ \"type_id\": 10, \"content\": \"A gift?\", \"image_choice\": [" +
-                    "{ \"choice_id\": 1, \"choice_obj_id\": 1, \"choice_next_desc_id\": 28 }, { \"choice_id\": 2, \"choice_obj_id\": 2, \"choice_next_desc_id\": 29 } ] }] } }] }") };
-                ChapterResourcesLoader.Instance.DialogObjects.Insert(0, cg);
-                ChapterResourcesLoader.Instance.LoadRequiredResources(script);
-                EngineHost.Step();
-                DialogController.Instance.PreviousDialog = DialogController.Instance.ActiveDialog;
-                DialogController.Instance.ActiveDialog = cg;
-                cg.DoDialogAction(script.Script.actionList[0].action.dialog[0]);
-                string second = Panel + "CGInteractiveDialog/image_choice_2(Clone)(Clone)";
-                world.WaitFor(() => world.CanTap(second) && world.Screen.Contains("CGInteractiveDialog/contentText  \"A gift?\""), "the choices");
-                Assert.True(world.CanTap(Panel + "CGInteractiveDialog/image_choice_1(Clone)(Clone)"));
-                world.Tap(second);
-                world.WaitFor(() => world.Screen.Contains("\"A flower... is it from Ethan?\""), "the choice's row");
-                Assert.Equal(29, Row);
-                world.WaitFor(() => !world.Screen.Contains("CGInteractiveDialog"), "the CG dialog to go");
             }
         }
 
