@@ -56,6 +56,7 @@ public class GenericMessageBox : MessageBox
 
     public override void Hide()
     {
+        titleText.HideText();
         contentText.HideText();
         background.HideBox();
     }
