@@ -131,8 +131,8 @@ public class GoogleMobileRewardVideo : MonoBehaviour
 	public void HandleRewardBasedVideoRewarded(object sender, Reward args)
 	{
 		string type = args.Type;
-		double num = args.Amount;
-		MonoBehaviour.print("HandleRewardBasedVideoRewarded event received for " + num.ToString() + " " + type);
+		double amount = args.Amount;
+		MonoBehaviour.print("HandleRewardBasedVideoRewarded event received for " + amount.ToString() + " " + type);
 		// The logged value is the reward type's number plus 100, so type 3 logs 103.
 		FirebaseAnalytics.LogEvent("show_ads", "ads_type", (int)(this.rewardType + 100));
 		if (this.sendCallBack != null)
