@@ -44,8 +44,6 @@ public class GamePlayerPrefs
     /// </summary>
     public static string loadCustomPlayerData(string key, string value)
     {
-        string returnStr = string.Empty;
-        returnStr = PlayerPrefs.GetString(key, value);
-        return returnStr;
+        return PlayerPrefs.GetString(key, value);
     }
 }
