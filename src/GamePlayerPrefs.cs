@@ -42,8 +42,8 @@ public class GamePlayerPrefs
     /// <summary>
     /// The second argument is the default returned when the key is missing, not a value to store.
     /// </summary>
-    public static string loadCustomPlayerData(string key, string value)
+    public static string loadCustomPlayerData(string key, string defaultValue)
     {
-        return PlayerPrefs.GetString(key, value);
+        return PlayerPrefs.GetString(key, defaultValue);
     }
 }
