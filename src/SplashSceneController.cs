@@ -529,19 +529,19 @@ public class SplashSceneController : MonoBehaviour
     #region EULA
     private bool checkEULA()
     {
-        bool isOpenPrivacyPolicy = false;
+        bool isEulaAccepted = false;
         string isAccept = PlayerPrefs.GetString(GameData.GAME_DATA_ACCEPT_EULA_KEY, "false");
         if (isAccept.Equals("false"))
         {
             eulaDialog.SetActive(true);
             eulaDialog.GetComponent<WarningDialogHandler>().eulaDialogOpen();
-            isOpenPrivacyPolicy = false;
+            isEulaAccepted = false;
         }
         else
         {
-            isOpenPrivacyPolicy = true;
+            isEulaAccepted = true;
         }
-        return isOpenPrivacyPolicy;
+        return isEulaAccepted;
     }
     public void eulaOKBtn()
     {
