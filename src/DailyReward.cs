@@ -76,8 +76,8 @@ public class DailyReward : MonoBehaviour
         {
             // Parsed with the device's culture and compared with UTC now, so the configured string
             // has to parse the same way on every device.
-            TimeSpan ts_timePassed = DateTime.Parse(GameData.gameConfig.daily_refresh_time) - System.DateTime.UtcNow;
-            Countdown = (int)ts_timePassed.TotalSeconds;
+            TimeSpan ts_timeLeft = DateTime.Parse(GameData.gameConfig.daily_refresh_time) - System.DateTime.UtcNow;
+            Countdown = (int)ts_timeLeft.TotalSeconds;
             if (Countdown <= 0)
             {
                 Countdown = 9999999;
