@@ -114,8 +114,8 @@ public class HeartRecoverDialog : PopupDialog
                     GameData gameData = GameData.getInstance();
                     // The reward is the server's key total minus the local count. Server 15 and
                     // local 10 adds 5.
-                    int diamondRewardNum = json_response.result.key - gameData.getUserKey();
-                    gameData.addUserKeyData(diamondRewardNum);
+                    int keyRewardNum = json_response.result.key - gameData.getUserKey();
+                    gameData.addUserKeyData(keyRewardNum);
                     // Cleared so later Start calls no longer request the popup.
                     GameData.accountData.is_first_login = false;
                     StartCoroutine(CoShowTweenMotion());
