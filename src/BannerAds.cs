@@ -13,9 +13,9 @@ public class BannerAds : MonoBehaviour
 
 	public void Start()
 	{
-		string adUnitId = "ca-app-pub-XXXXXXXXXXXXXXXX~APP_ID";
+		string appId = "ca-app-pub-XXXXXXXXXXXXXXXX~APP_ID";
 		// The SDK is initialized before the first banner request.
-		MobileAds.Initialize(adUnitId);
+		MobileAds.Initialize(appId);
 		if (this.loadOnStart)
 		{
 			this.RequestBanner();
