@@ -207,13 +207,13 @@ public class LoadingSceneHandler : MonoBehaviour
     #endregion
 
     /// <summary>
-    /// This overload takes a value from 0 to 100. index is a float, so index / 100 is not integer
+    /// This overload takes a value from 0 to 100. percent is a float, so percent / 100 is not integer
     /// division: 46 gives a bar scale of 0.46.
     /// </summary>
-    public static void SetLoadingPercentage(GameObject obj, float index)
+    public static void SetLoadingPercentage(GameObject obj, float percent)
     {
-        obj.transform.Find("progressText").GetComponent<TMP_Text>().text = LocalizationManager.instance.GetLocalizedValue("splash_loading_progress") + " " + index + "%";
-        obj.transform.Find("loadingBarMask/progressbar").GetComponent<Image>().transform.localScale = new Vector2(index / 100, 1);
+        obj.transform.Find("progressText").GetComponent<TMP_Text>().text = LocalizationManager.instance.GetLocalizedValue("splash_loading_progress") + " " + percent + "%";
+        obj.transform.Find("loadingBarMask/progressbar").GetComponent<Image>().transform.localScale = new Vector2(percent / 100, 1);
     }
 
     #region  multithread
