@@ -31,7 +31,7 @@ public class BookShelfContent : MonoBehaviour
 
 		for (int i = 0; i < categoryDataList.Length; i++)
 		{
-			BookShelfCategory category = GameObject.Instantiate(CategoryPrefab) as BookShelfCategory;
+			BookShelfCategory category = GameObject.Instantiate(CategoryPrefab);
 			// False keeps the prefab's local layout instead of its world position.
 			category.transform.SetParent(transform, false);
 			category.transform.SetAsLastSibling();

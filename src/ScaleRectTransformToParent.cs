@@ -14,7 +14,7 @@ public class ScaleRectTransformToParent : MonoBehaviour
         originalPosition = this.transform.localPosition;
         if (parentRectTransform == null)
         {
-            parentRectTransform = (RectTransform)this.transform.parent.GetComponent<RectTransform>();
+            parentRectTransform = this.transform.parent.GetComponent<RectTransform>();
             if (parentRectTransform == null)
             {
                 return;
@@ -26,7 +26,7 @@ public class ScaleRectTransformToParent : MonoBehaviour
             return;
         }
 
-        float scaleFactor = (float)(ReferenceWidth + parentRectTransform.sizeDelta.x) / ReferenceWidth;
+        float scaleFactor = (ReferenceWidth + parentRectTransform.sizeDelta.x) / ReferenceWidth;
 
         scaleVector.x = scaleFactor;
         scaleVector.y = scaleFactor;
