@@ -225,8 +225,8 @@ public class BookSystemDialog : SystemDialog
 
                     // "-1" means no saved row for this chapter, so the chapter has not been
                     // started and the price label shows; any other value means resume.
-                    string isFinishCurrectRow = GamePlayerPrefs.loadCustomPlayerData("book_" + bookData.book_id + "_chapter_" + bookData.chapter_id + "_" + GameData.GAME_DATA_CHAPTER_CURRECT_ROW_KEY, "-1");
-                    if (isFinishCurrectRow.Equals("-1"))
+                    string savedRow = GamePlayerPrefs.loadCustomPlayerData("book_" + bookData.book_id + "_chapter_" + bookData.chapter_id + "_" + GameData.GAME_DATA_CHAPTER_CURRECT_ROW_KEY, "-1");
+                    if (savedRow.Equals("-1"))
                     {
                         labelStatus = LabelStatus.PlayPrice;
                     }

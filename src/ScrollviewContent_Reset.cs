@@ -10,8 +10,8 @@ public class ScrollviewContent_Reset : MonoBehaviour {
     }
     private void OnEnable()
     {
-        Vector3 aa = rect.localPosition;
-        aa.x = 0;
-        rect.localPosition = aa;
+        Vector3 position = rect.localPosition;
+        position.x = 0;
+        rect.localPosition = position;
     }
 }
