@@ -95,9 +95,9 @@ public class ChapterResourcesLoader : MonoBehaviour
                 Resources.Add(allRequiredResources[i].Type, new List<ChapterResource>());
             }
            
-            ChapterResource text = Resources[allRequiredResources[i].Type].Find(x => x.Name.Equals(allRequiredResources[i].Name));
+            ChapterResource existing = Resources[allRequiredResources[i].Type].Find(x => x.Name.Equals(allRequiredResources[i].Name));
 
-            if(text == null)
+            if(existing == null)
             {
                 Resources[allRequiredResources[i].Type].Add(allRequiredResources[i]);
             }

@@ -123,13 +123,13 @@ public class DialogController : MonoBehaviour
     {
         get
         {
-            ActionList nextAction = chapterScript.GetActionAtIndex(CurrentActionIndex);
-            if (nextAction == null)
+            ActionList currentAction = chapterScript.GetActionAtIndex(CurrentActionIndex);
+            if (currentAction == null)
             {
                 Debug.LogWarning("Action not exist! Returning first row");
-                nextAction = chapterScript.GetActionAtIndex(0);
+                currentAction = chapterScript.GetActionAtIndex(0);
             }
-            return nextAction;
+            return currentAction;
         }
     }
     public ActionList DefaultNextAction
