@@ -136,8 +136,7 @@ public class DialogController : MonoBehaviour
     {
         get
         {
-            ActionList nextAction = chapterScript.GetActionAtIndex(NextActionIndex);
-            return nextAction;
+            return chapterScript.GetActionAtIndex(NextActionIndex);
         }
     }
 
@@ -227,12 +226,11 @@ public class DialogController : MonoBehaviour
         float ty = (py - heigh / 2) / unitP;
 
         Vector3 pos = new Vector3(tx, ty, trans.localPosition.z);
-        float ang = angle;
         float size = (originalSize / zoomRatio);
         #endregion calculate
         trans.DOKill();
         GamePlayCamera.DOKill();
-        trans.DOLocalRotate(new Vector3(0, 0, ang), time);
+        trans.DOLocalRotate(new Vector3(0, 0, angle), time);
         trans.DOLocalMove(pos, time);
         GamePlayCamera.DOOrthoSize(size, time);
     }
