@@ -21,9 +21,9 @@ public class ChapterChecker : MonoBehaviour {
         List<ActionList> actionList = script.Script.actionList;
         // Each action is grouped by the type_id of its first dialog entry: 0 player, 1 NPC, 2
         // narrator; an action with an empty dialog list throws here.
-        List<ActionList> playerDialogActions = actionList.FindAll (x=>x.action.dialog[0].type_id == 0);
-        List<ActionList> npcDialogActions = actionList.FindAll (x=>x.action.dialog[0].type_id == 1);
-        List<ActionList> narratorDialogActions = actionList.FindAll (x=>x.action.dialog[0].type_id == 2);
+        List<ActionList> playerDialogActions = actionList.FindAll (x=>x.action.dialog[0].type_id == (int)Utils.DIALOG_TYPE.PLAYER);
+        List<ActionList> npcDialogActions = actionList.FindAll (x=>x.action.dialog[0].type_id == (int)Utils.DIALOG_TYPE.OTHER);
+        List<ActionList> narratorDialogActions = actionList.FindAll (x=>x.action.dialog[0].type_id == (int)Utils.DIALOG_TYPE.ASIDE);
 
         Debug.Log("PlayerDialog count (left_dialog) : " + playerDialogActions.Count);
         Debug.Log("NPCDialog (right_dialog) count : " + npcDialogActions.Count);
