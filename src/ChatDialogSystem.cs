@@ -79,10 +79,10 @@ public class ChatDialogSystem : Dialog
     {
         if (DialogController.Instance != null)
         {
-            Dialog previewDialog = DialogController.Instance.PreviousDialog;
+            Dialog previousDialog = DialogController.Instance.PreviousDialog;
             // A previous dialog of a different kind is hidden. A ChatDialog is left visible, so
             // chat lines carry over into this one.
-            if (previewDialog != null && previewDialog != this && !(previewDialog is ChatDialog))
+            if (previousDialog != null && previousDialog != this && !(previousDialog is ChatDialog))
                 DialogController.Instance.PreviousDialog.HideDialog();
         }
 

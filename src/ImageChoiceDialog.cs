@@ -254,13 +254,13 @@ public class ImageChoiceDialog : Dialog {
         if(prefab == null) {
             return null;
         }
-        CharacterHandler npcChar = prefab.GetComponent<CharacterHandler>();
+        CharacterHandler playerChar = prefab.GetComponent<CharacterHandler>();
         
-        if(npcChar == null) {
+        if(playerChar == null) {
             return null;
         }
         
-        CharacterHandler charClone = Instantiate<CharacterHandler>(npcChar);
+        CharacterHandler charClone = Instantiate<CharacterHandler>(playerChar);
         
         Transform charTransform = charClone.transform;
         charTransform.SetParent(this.transform);
@@ -436,7 +436,7 @@ public class ImageChoiceDialog : Dialog {
         int bookID = DialogController.Instance.BookID;
         int chapterID = DialogController.Instance.ChapterID;
 
-        List<string> npcCharNameList = new List<string>();
+        List<string> playerCharNameList = new List<string>();
         List<string> bgImageList = new List<string>();
         List<string> myCharImageIDList = new List<string>();
         List<string> myCharClothIDList = new List<string>();
@@ -457,8 +457,8 @@ public class ImageChoiceDialog : Dialog {
                         string playerCharPrefix = ImageChoiceDialog.prefabPrefix_PlayerCharacter;
                         string playerCharName = playerCharPrefix + choice.choice_obj_id;
                         
-                        if(npcCharNameList.Contains(playerCharName) == false) {
-                            npcCharNameList.Add(playerCharName);
+                        if(playerCharNameList.Contains(playerCharName) == false) {
+                            playerCharNameList.Add(playerCharName);
                         }
                         
                         if(choice.choice_dependent_key == GameData.CHOOSE_CHAR_FACE_KEY) { // face
@@ -502,9 +502,9 @@ public class ImageChoiceDialog : Dialog {
             requiredResourceList.Add(new ChapterResource(ChapterResourceType.Dress, CharacterDressUp.GetPlayerChosenID(CharacterDressUp.DressUpPartType.Necklace, bookID, chapterID)));
         }
         
-        for (int i = 0; i < npcCharNameList.Count; i++)
+        for (int i = 0; i < playerCharNameList.Count; i++)
         {
-            requiredResourceList.Add(new ChapterResource(ChapterResourceType.Character, npcCharNameList[i]));
+            requiredResourceList.Add(new ChapterResource(ChapterResourceType.Character, playerCharNameList[i]));
         }
 
         for (int i=0; i<bgImageList.Count;i++)

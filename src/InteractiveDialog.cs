@@ -89,11 +89,11 @@ public class InteractiveDialog : Dialog
             //伸縮比例
             float stretchScale = 100;
             //示意圖寬度
-            uint headOffsets_width = 1024;
+            uint imageWidth = 1024;
             //示意圖高度
-            uint headOffsetss_height = 1024;
+            uint imageHeight = 1024;
 
-            Vector3 target = new Vector3(headOffsetss_height, headOffsets_width, 0);
+            Vector3 target = new Vector3(imageHeight, imageWidth, 0);
             Vector3 pos = new Vector3(choice.positionX, choice.positionY, -1);
             // Converts image pixels to world units centred on the image. For example, a choice at
             // (612, 312) becomes (1, -2, -0.01).

@@ -46,10 +46,10 @@ public class TextfieldDialog : Dialog
 
         if (DialogController.Instance != null)
         {
-            Dialog tempDialogOBJ = DialogController.Instance.PreviousDialog;
+            Dialog previousDialog = DialogController.Instance.PreviousDialog;
 
             // Skips this dialog so a repeated action does not hide the box it is about to show.
-            if (tempDialogOBJ != null && tempDialogOBJ != this)
+            if (previousDialog != null && previousDialog != this)
                 DialogController.Instance.PreviousDialog.HideDialog();
 
         }
