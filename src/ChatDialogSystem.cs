@@ -410,7 +410,7 @@ public class ChatDialogSystem : Dialog
 
                                         button.transform.DOScale(Vector3.zero, 0.2f)
                                                 .SetEase(Ease.OutCubic)
-                                                .SetDelay((float)choice.timer)
+                                                .SetDelay(choice.timer)
                                                 .OnComplete( () => {
                                                     // When the last timed button expires and no choices
                                                     // are left, tapping is allowed again so the dialog
@@ -453,7 +453,7 @@ public class ChatDialogSystem : Dialog
             prefab = (choice.gem <= 0) ? TextChoiceButton : TextChoiceButton_Gem;
         }
 
-        var button = Instantiate(prefab, Vector3.zero, Quaternion.identity, TextButtonParentTransform) as TextChoiceButton;
+        var button = Instantiate(prefab, Vector3.zero, Quaternion.identity, TextButtonParentTransform);
         
         button.NextDesID = choice.choice_next_desc_id;
         button.DependentKey = choice.choice_dependent_key;

@@ -47,7 +47,7 @@ public class MessageBoxText : MonoBehaviour
             int bookId = DialogController.Instance.BookID;
             int chapId = DialogController.Instance.ChapterID;
             // <myname> is replaced before parsing, so the name is not read as a tag.
-            content = content.Replace("<myname>", GamePlayerPrefs.loadPlayerData(GameData.GET_PLAYER_NAME_KEY, bookId, chapId).ToString());
+            content = content.Replace("<myname>", GamePlayerPrefs.loadPlayerData(GameData.GET_PLAYER_NAME_KEY, bookId, chapId));
         }
 
         textTags = new List<TextTag>();
