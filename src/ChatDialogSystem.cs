@@ -94,7 +94,7 @@ public class ChatDialogSystem : Dialog
 
         DisableTap();
 
-        bool isPlayerSpeaking = (currentDialogAction.type_id == 0);
+        bool isPlayerSpeaking = (currentDialogAction.type_id == (int) Dialog.Type.PlayerDialog);
         string characterPrefabName = getCharacterPrefabName(currentDialogAction);
         string dialogContent = currentDialogAction.content;
         string dialogTitile = getDialogTitle(currentDialogAction);
@@ -481,7 +481,7 @@ public class ChatDialogSystem : Dialog
     /// </summary>
     private string getDialogTitle(DialogActionType dialogAction)
     {
-        bool isPlayerSpeaking = (currentDialogAction.type_id == 0);
+        bool isPlayerSpeaking = (currentDialogAction.type_id == (int) Dialog.Type.PlayerDialog);
 
         string dialogTitle = dialogAction.title;
 
@@ -505,7 +505,7 @@ public class ChatDialogSystem : Dialog
         if(dialogAction.char_id <= 0)
             return null;
         
-        bool isPlayerSpeaking = (dialogAction.type_id == 0);
+        bool isPlayerSpeaking = (dialogAction.type_id == (int) Dialog.Type.PlayerDialog);
 
         // Player characters (type_id 0) use the prefab that can be dressed. Everyone else uses the
         // NPC prefab.
