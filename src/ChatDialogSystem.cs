@@ -79,10 +79,10 @@ public class ChatDialogSystem : Dialog
     {
         if (DialogController.Instance != null)
         {
-            Dialog previewDialog = DialogController.Instance.PreviousDialog;
+            Dialog previousDialog = DialogController.Instance.PreviousDialog;
             // A previous dialog of a different kind is hidden. A ChatDialog is left visible, so
             // chat lines carry over into this one.
-            if (previewDialog != null && previewDialog != this && !(previewDialog is ChatDialog))
+            if (previousDialog != null && previousDialog != this && !(previousDialog is ChatDialog))
                 DialogController.Instance.PreviousDialog.HideDialog();
         }
 
@@ -94,7 +94,7 @@ public class ChatDialogSystem : Dialog
 
         DisableTap();
 
-        bool isPlayerSpeaking = (currentDialogAction.type_id == 0);
+        bool isPlayerSpeaking = (currentDialogAction.type_id == (int) Dialog.Type.PlayerDialog);
         string characterPrefabName = getCharacterPrefabName(currentDialogAction);
         string dialogContent = currentDialogAction.content;
         string dialogTitile = getDialogTitle(currentDialogAction);
@@ -410,7 +410,7 @@ public class ChatDialogSystem : Dialog
 
                                         button.transform.DOScale(Vector3.zero, 0.2f)
                                                 .SetEase(Ease.OutCubic)
-                                                .SetDelay((float)choice.timer)
+                                                .SetDelay(choice.timer)
                                                 .OnComplete( () => {
                                                     // When the last timed button expires and no choices
                                                     // are left, tapping is allowed again so the dialog
@@ -453,7 +453,7 @@ public class ChatDialogSystem : Dialog
             prefab = (choice.gem <= 0) ? TextChoiceButton : TextChoiceButton_Gem;
         }
 
-        var button = Instantiate(prefab, Vector3.zero, Quaternion.identity, TextButtonParentTransform) as TextChoiceButton;
+        var button = Instantiate(prefab, Vector3.zero, Quaternion.identity, TextButtonParentTransform);
         
         button.NextDesID = choice.choice_next_desc_id;
         button.DependentKey = choice.choice_dependent_key;
@@ -481,7 +481,7 @@ public class ChatDialogSystem : Dialog
     /// </summary>
     private string getDialogTitle(DialogActionType dialogAction)
     {
-        bool isPlayerSpeaking = (currentDialogAction.type_id == 0);
+        bool isPlayerSpeaking = (currentDialogAction.type_id == (int) Dialog.Type.PlayerDialog);
 
         string dialogTitle = dialogAction.title;
 
@@ -505,7 +505,7 @@ public class ChatDialogSystem : Dialog
         if(dialogAction.char_id <= 0)
             return null;
         
-        bool isPlayerSpeaking = (dialogAction.type_id == 0);
+        bool isPlayerSpeaking = (dialogAction.type_id == (int) Dialog.Type.PlayerDialog);
 
         // Player characters (type_id 0) use the prefab that can be dressed. Everyone else uses the
         // NPC prefab.
