@@ -91,10 +91,10 @@ public class HeartRewardDialogHandler : MonoBehaviour {
 
                 // Only a positive difference between the server's key total and the local count is
                 // added, so an equal or lower server value leaves local keys unchanged.
-                int upgradedKeyDelivered = response.result.key - gameData.getUserKey();
-                if (upgradedKeyDelivered > 0)
+                int increaseAmount = response.result.key - gameData.getUserKey();
+                if (increaseAmount > 0)
                 {
-                    gameData.addUserKeyData(upgradedKeyDelivered);
+                    gameData.addUserKeyData(increaseAmount);
                 }
 
                 StartCoroutine(CoShowTweenMotion());
