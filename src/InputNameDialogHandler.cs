@@ -24,15 +24,15 @@ public class InputNameDialogHandler : MonoBehaviour
     }
 
     private void readRandomValue(string filePath = "Language/names_female_en") {
-        TextAsset testFile = Resources.Load<TextAsset>(filePath);
+        TextAsset namesFile = Resources.Load<TextAsset>(filePath);
 
-        if (testFile == null) {
+        if (namesFile == null) {
             Debug.LogError("Cannot find file!");
         }
         else {
             // Trim removes only the outer whitespace of the whole file, so with CRLF line endings
             // every entry except the last keeps a trailing '\r'.
-            randomTexts = testFile.text.Trim().Split('\n');
+            randomTexts = namesFile.text.Trim().Split('\n');
         }
     }
 
