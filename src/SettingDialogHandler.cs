@@ -59,8 +59,8 @@ public class SettingDialogHandler : CommonDialogHandler
         }
 
         // A missing key counts as "true", so sound and music start on by default.
-        string saveSoundEffectKey = GamePlayerPrefs.loadCustomPlayerData(GameData.GAME_DATA_PLAY_SOUND_KEY, "true");
-        if (saveSoundEffectKey.Equals("true")) {
+        string savedSetting = GamePlayerPrefs.loadCustomPlayerData(GameData.GAME_DATA_PLAY_SOUND_KEY, "true");
+        if (savedSetting.Equals("true")) {
             // turn on
             soundEffectBtn.GetComponent<Image>().sprite = (Sprite) dialogSpriteSheet[11];
         } else {
@@ -68,8 +68,8 @@ public class SettingDialogHandler : CommonDialogHandler
             soundEffectBtn.GetComponent<Image>().sprite = (Sprite) dialogSpriteSheet[10];
         }
 
-        saveSoundEffectKey = GamePlayerPrefs.loadCustomPlayerData(GameData.GAME_DATA_PLAY_MUSIC_KEY, "true");
-        if (saveSoundEffectKey.Equals("true")) {
+        savedSetting = GamePlayerPrefs.loadCustomPlayerData(GameData.GAME_DATA_PLAY_MUSIC_KEY, "true");
+        if (savedSetting.Equals("true")) {
             // turn on
             bgmBtn.GetComponent<Image>().sprite = (Sprite) dialogSpriteSheet[11];
         } else {
@@ -128,8 +128,8 @@ public class SettingDialogHandler : CommonDialogHandler
     /// sprite and the stored value.
     /// </summary>
     public void turnOnSoundEffect() {
-        string saveSoundEffectKey = GamePlayerPrefs.loadCustomPlayerData(GameData.GAME_DATA_PLAY_SOUND_KEY, "true");
-        if (saveSoundEffectKey.Equals("true")) {
+        string savedSetting = GamePlayerPrefs.loadCustomPlayerData(GameData.GAME_DATA_PLAY_SOUND_KEY, "true");
+        if (savedSetting.Equals("true")) {
             // turn off
             soundEffectBtn.GetComponent<Image>().sprite = (Sprite) dialogSpriteSheet[10];
             GamePlayerPrefs.saveCustomPlayerData(GameData.GAME_DATA_PLAY_SOUND_KEY, "false");
@@ -141,8 +141,8 @@ public class SettingDialogHandler : CommonDialogHandler
     }
 
     public void turnOnMusic() {
-        string saveSoundEffectKey = GamePlayerPrefs.loadCustomPlayerData(GameData.GAME_DATA_PLAY_MUSIC_KEY, "true");
-        if (saveSoundEffectKey.Equals("true")) {
+        string savedSetting = GamePlayerPrefs.loadCustomPlayerData(GameData.GAME_DATA_PLAY_MUSIC_KEY, "true");
+        if (savedSetting.Equals("true")) {
             // turn off
             bgmBtn.GetComponent<Image>().sprite = (Sprite) dialogSpriteSheet[10];
             GamePlayerPrefs.saveCustomPlayerData(GameData.GAME_DATA_PLAY_MUSIC_KEY, "false");
