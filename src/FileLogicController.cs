@@ -242,7 +242,7 @@ public class FileLogicController : MonoBehaviour {
 		// For example, "charFace_3" loads "my_body_3". A face name whose last part is not a number
 		// makes int.Parse throw.
 		string[] splitFaceStr = chooseFaceImage.Split(char.Parse("_"));
-		int getBodyID = int.Parse(splitFaceStr[splitFaceStr.Length - 1]);
+		int bodyID = int.Parse(splitFaceStr[splitFaceStr.Length - 1]);
 
 		GameObject bodyObj = charObj.transform.Find("characterGroup/bodyMask/body").gameObject;
 		Image outfitImage = charObj.transform.Find("characterGroup/outfitMask/body").gameObject.GetComponent<Image>();
@@ -258,7 +258,7 @@ public class FileLogicController : MonoBehaviour {
 		emotionObj.transform.SetParent(GameObject.FindGameObjectWithTag("myCharacter").transform.Find("characterGroup"), false);
 		emotionObj.name = "emotion";
 
-		bodyObj.GetComponent<Image>().sprite = AssetBundleManager.Instance.GetLoadedBundle(GameData.bookMasterData.bundle_name).LoadAsset("my_body_" + getBodyID, typeof( Sprite)) as Sprite;
+		bodyObj.GetComponent<Image>().sprite = AssetBundleManager.Instance.GetLoadedBundle(GameData.bookMasterData.bundle_name).LoadAsset("my_body_" + bodyID, typeof( Sprite)) as Sprite;
 
 		//Hair front
 		hairFront.GetComponent<Image>().sprite = AssetBundleManager.Instance.GetLoadedBundle(GameData.bookMasterData.bundle_name).LoadAsset(chooseHairImage, typeof( Sprite)) as Sprite;
@@ -630,7 +630,7 @@ public class FileLogicController : MonoBehaviour {
 
 	public void loadBGMusicData() {
 
-		AudioClip getAudioClip = null;
+		AudioClip musicClip = null;
 		AudioClip newAudioClip = null;
 
 		string songName = string.Empty;
@@ -641,7 +641,7 @@ public class FileLogicController : MonoBehaviour {
 			// Music clips are named "bg_music_<id>" in Resources. For example, music_id 7 loads
 			// "Sounds/Music/bg_music_7". A row whose id has no clip keeps the saved or current
 			// song.
-			getAudioClip = Resources.Load("Sounds/Music/bg_music_" + songName, typeof(AudioClip)) as AudioClip;
+			musicClip = Resources.Load("Sounds/Music/bg_music_" + songName, typeof(AudioClip)) as AudioClip;
 
 		}
 
@@ -651,11 +651,11 @@ public class FileLogicController : MonoBehaviour {
 
 		if(newAudioClip != null) {
 			songName = tempSongName;
-			getAudioClip = newAudioClip;
+			musicClip = newAudioClip;
 		}
 
 		//Found old music OR new music
-		if(getAudioClip != null) {
+		if(musicClip != null) {
 			string[] tempSplitStr = null;
 			
 			if(GameObject.Find("BGMusic") != null && GameObject.Find("BGMusic").GetComponent<AudioSource>().clip != null) {
@@ -671,7 +671,7 @@ public class FileLogicController : MonoBehaviour {
 			// the same key per book, so the two do not overwrite each other.
 			string result = GamePlayerPrefs.loadCustomPlayerData(GameData.GAME_DATA_PLAY_MUSIC_KEY, "true");
 			if(result.Equals("true")) {
-				GameObject.Find("BGMusic").GetComponent<BGMusicHandler>().changeBGMusic(getAudioClip);
+				GameObject.Find("BGMusic").GetComponent<BGMusicHandler>().changeBGMusic(musicClip);
 			}
 			
 			GamePlayerPrefs.savePlayerData(GameData.GAME_DATA_PLAY_MUSIC_KEY, songName);
