@@ -117,7 +117,7 @@ public class GamePlayController : MonoBehaviour
         {
             // Touch positions are turned into world points, but HandleTouch only uses the phase.
             // The tap's screen position is read again later from Input.mousePosition.
-            HandleTouch(touch_.fingerId, Camera.main.ScreenToWorldPoint((Vector3)touch_.position), touch_.phase);
+            HandleTouch(touch_.fingerId, Camera.main.ScreenToWorldPoint(touch_.position), touch_.phase);
         }
 
         // 假設不是觸控式螢幕的話
