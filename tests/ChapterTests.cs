@@ -1,4 +1,4 @@
-// Reading a chapter (issue 9) and ending one (issue 10), played through the example's
+// Reading a chapter and ending one, played through the example's
 // GamePlayScene over book 1's bundle: a first launch opens chapter 1 at its first row; a test
 // then moves to the row it needs the way ScriptSkipper does (DialogController.GoToActionByID).
 using System.IO;

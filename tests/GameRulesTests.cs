@@ -1,4 +1,4 @@
-// The rules the jobs rest on, through the game's own classes: event dispatch, per-book and
+// The rules the other tests rest on, through the game's own classes: event dispatch, per-book and
 // per-chapter PlayerPrefs keys, a callback gated by a tween, and GameData's bookkeeping.
 using System;
 using System.Collections.Generic;

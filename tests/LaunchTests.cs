@@ -1,5 +1,5 @@
 // First launch and sign-in: language, EULA, login or later, server handshake, routing, session
-// errors (issue 6), and the start up to the shelf (issue 5).
+// errors, and the start up to the shelf.
 using System;
 using System.IO;
 using System.Linq;

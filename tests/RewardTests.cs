@@ -1,5 +1,5 @@
 // Rewards, offers and shop: daily reward, hearts popup, shortage offer, shop purchase, ads and the
-// back-press reaction on the shelf (issue 8).
+// back-press reaction on the shelf.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// The book shelf: shelf, book dialog, play, reset, currency bar, settings, back and pause (issue 7).
+// The book shelf: shelf, book dialog, play, reset, currency bar, settings, back and pause.
 using System;
 using System.IO;
 using System.Linq;
